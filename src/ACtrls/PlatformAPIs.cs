@@ -9,6 +9,7 @@ namespace ACtrls
 	/// </summary>
 	public class PlatformAPIs
 	{
+		public const int AC_SRC_OVER = 0;
 		[DllImport("coredll.dll")]
 		public static extern int AlphaBlend(
 			IntPtr hdcDest, 

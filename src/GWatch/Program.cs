@@ -147,7 +147,6 @@ namespace GWatch
 
         private MyGPSPosition LastPosition = new MyGPSPosition();
         private MyGPSPosition LastSpeedPosition = new MyGPSPosition();
-        private MyGPSPosition LastGCPosition = new MyGPSPosition();
         private MyGPSPosition GCPosition = new MyGPSPosition();
         private long LastSpeedUpdate = 0;
         private long LastGCSpeedUpdate = 0;

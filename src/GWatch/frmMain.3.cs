@@ -3,7 +3,7 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
-using GWatch.ACtrls;
+using ACtrls;
 using GWatch.IO.Serial.GPS;
 
 #endregion

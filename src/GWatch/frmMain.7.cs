@@ -3,7 +3,6 @@ using System.Threading;
 using System.Windows.Forms;
 
 using ACtrls;
-using WinMobile;
 using GWatch.IO.Serial;
 
 using Microsoft.WindowsCE.Forms;
