@@ -47,9 +47,8 @@ namespace ACtrls
 						}
 					}
 				}
-				// Images are decoded by the Windows CE imaging COM factory, created from its class
-				// ID.
-				IImagingFactory factory = (IImagingFactory)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("327ABDA8-072B-11D3-9D7B-0000F81EF32E")));
+				// Images are decoded by the imaging factory.
+				IImagingFactory factory = new ImagingFactory();
 									
 				IImage image;
 				factory.CreateImageFromFile(FilePath, out image);
@@ -71,7 +70,7 @@ namespace ACtrls
         {
             try
             {
-                IImagingFactory factory = (IImagingFactory)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("327ABDA8-072B-11D3-9D7B-0000F81EF32E")));
+                IImagingFactory factory = new ImagingFactory();
                 IImage image;
                 factory.CreateImageFromFile(File, out image);
                 Bitmap Buffer = ABitmap.Bmp(dstRect.Width, dstRect.Height);
@@ -92,10 +91,11 @@ namespace ACtrls
 		{
 			Bitmap Buffer = ABitmap.Bmp(dstRect.Width, dstRect.Height);
 			string startupPath=System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase);
-			IImagingFactory factory = (IImagingFactory)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("327ABDA8-072B-11D3-9D7B-0000F81EF32E")));
-			// The cast assumes the resource stream is a MemoryStream; GetBuffer can be longer than
-			// the data, so Length is passed separately.
-			MemoryStream ms = (MemoryStream)System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream(Resource);
+			IImagingFactory factory = new ImagingFactory();
+			// The resource is copied into a MemoryStream; GetBuffer can be longer than the data, so
+			// Length is passed separately.
+			MemoryStream ms = new MemoryStream();
+			System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream(Resource).CopyTo(ms);
 			byte[] data = ms.GetBuffer();
 			UInt32 length = (UInt32)ms.Length;
 			IImage img;
@@ -120,9 +120,10 @@ namespace ACtrls
 			try
 			{
 				string startupPath=System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase);
-                IImagingFactory factory = (IImagingFactory)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("327ABDA8-072B-11D3-9D7B-0000F81EF32E")));
+                IImagingFactory factory = new ImagingFactory();
 
-				MemoryStream ms = (MemoryStream)System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream(Resource);
+				MemoryStream ms = new MemoryStream();
+			System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream(Resource).CopyTo(ms);
 				byte[] data = ms.GetBuffer();
 				UInt32 length = (UInt32)ms.Length;
 				IImage img;
@@ -153,9 +154,7 @@ namespace ACtrls
 				Bitmap myBack = ABitmap.Bmp(System.Windows.Forms.Screen.PrimaryScreen.WorkingArea.Width, height);
 				using (Graphics g = Graphics.FromImage(myBack))
 				{
-					IntPtr hdc = g.GetHdc();
 					g.DrawImage(bmp, new Rectangle(0, 0, myBack.Width, myBack.Height), new Rectangle(0, toSkip, bmp.Width, bmp.Height - toSkip), GraphicsUnit.Pixel);
-					g.ReleaseHdc(hdc);
 				}
 				bmp.Dispose();
 				return myBack;

@@ -59,7 +59,7 @@ namespace GWatch
         {
             // Uses the calling assembly, so the path is the folder of whichever assembly calls
             // this getter.
-            get { return Path.GetDirectoryName(Assembly.GetCallingAssembly().GetName().CodeBase); }
+            get { return Path.GetDirectoryName(new Uri(Assembly.GetCallingAssembly().GetName().CodeBase).LocalPath); }
         }
 
         /// <summary>

@@ -729,8 +729,10 @@ namespace GWatch
         /// </summary>
         private void DoOnPaint(Graphics g, Rectangle DrawRect, ASubPage thisS)
         {
-
-            IntPtr DChdc = g.GetHdc();
+            // The device context comes from a second Graphics over the same surface, so g stays
+            // free for DrawImage and FillRectangle while the HDC is out.
+            IntPtr h = g.GetHdc(); Graphics dc = Graphics.FromHdc(h); g.ReleaseHdc(h);
+            IntPtr DChdc = dc.GetHdc();
             // Lap rows are drawn newest first. Movable entry i maps to lap index Count - 1 - i, so
             // this counter goes down as the loop goes up.
             int MovableIndex = thisS.Movable.Count - 1;
@@ -899,7 +901,8 @@ namespace GWatch
                     }
                 }
             }
-            g.ReleaseHdc(DChdc);
+            dc.ReleaseHdc(DChdc);
+            dc.Dispose();
         }
 
         #endregion HubPage

@@ -380,9 +380,10 @@ namespace GWatch {
 
 		private void DoOnPaint(Graphics bGraphics, Rectangle DrawRect, ASubPage thisS) {
 			bGraphics.Clear(Variables.BGColor);
-			// One device context is shared by the controls drawn below and released at the end of
-			// the method.
-			IntPtr hdc = bGraphics.GetHdc();
+			// One device context, taken from a second Graphics over the same surface, is shared by
+			// the controls drawn below and released at the end of the method.
+			IntPtr h = bGraphics.GetHdc(); Graphics dc = Graphics.FromHdc(h); bGraphics.ReleaseHdc(h);
+			IntPtr hdc = dc.GetHdc();
 			foreach (AControl c in thisS.Movable) {
 				if (c is AOpenItem && DrawRect.IntersectsWith(new Rectangle(c.Left, c.Top + AForm.MouseMoveTop, c.Width, c.Height))) {
 					((AOpenItem)c)
@@ -429,7 +430,8 @@ namespace GWatch {
 					}
 				}
 			}
-			bGraphics.ReleaseHdc(hdc);
+			dc.ReleaseHdc(hdc);
+			dc.Dispose();
 		}
 
 		/// <summary>
