@@ -788,6 +788,114 @@ namespace GWatch
         }
 
         /// <summary>
+        /// Opens the entry form for the selected target. Entry 0 is the placeholder, so the form
+        /// starts empty for a new target; any other entry shows the text it was typed with.
+        /// </summary>
+        private void cmbGCCoors_TextClicked(object sender)
+        {
+            if (cmbGCCoors.SelectedIndex > 0)
+            {
+                // The typed text is kept as "lat|long", next to the converted "lat|lon" pair.
+                string[] arrPure = ((string)GCPureArrayList[cmbGCCoors.SelectedIndex - 1]).Split('|');
+                txtGCLat.Text = arrPure[0];
+                txtGCLong.Text = "";
+                if (arrPure.Length > 1)
+                {
+                    txtGCLong.Text = arrPure[1];
+                }
+                txtGCTitle.Text = (string)cmbGCCoors.Items[cmbGCCoors.SelectedIndex];
+            }
+            else
+            {
+                txtGCLat.Text = "";
+                txtGCLong.Text = "";
+                txtGCTitle.Text = "";
+            }
+
+            PageAfterFade = frmM.CurPage;
+            SubPageAfterFade = 1;
+            DoFadeOut(AFadeDirection.RightToLeft);
+        }
+
+        /// <summary>
+        /// Takes each coordinate as decimal degrees ("50.12345") or as degrees and minutes ("N 50°
+        /// 12.345"). Bad input shows a message and keeps the form open. Entry 0 adds a new target,
+        /// any other entry is replaced.
+        /// </summary>
+        private void btnGCOK_MouseUp(object sender, MouseEventArgs e, bool Movable)
+        {
+            double dLat = 0;
+            double dLong = 0;
+
+            if ((!FormatDecimal(txtGCLat.Text, ref dLat) && !FormatMinDec(true, txtGCLat.Text, ref dLat)) ||
+                (!FormatDecimal(txtGCLong.Text, ref dLong) && !FormatMinDec(false, txtGCLong.Text, ref dLong)))
+            {
+                MessageBox.Show(Variables.Languages[60], "G-Watch");
+                return;
+            }
+
+            // Stored in decimal degrees with a point, whatever the device culture.
+            string sCoor = dLat.ToString("0.##########", CultureInfo.InvariantCulture) + "|" + dLong.ToString("0.##########", CultureInfo.InvariantCulture);
+            string sPure = txtGCLat.Text + "|" + txtGCLong.Text;
+
+            if (cmbGCCoors.SelectedIndex > 0)
+            {
+                GCArrayList[cmbGCCoors.SelectedIndex - 1] = sCoor;
+                GCPureArrayList[cmbGCCoors.SelectedIndex - 1] = sPure;
+                cmbGCCoors.Items[cmbGCCoors.SelectedIndex] = txtGCTitle.Text;
+            }
+            else
+            {
+                GCArrayList.Add(sCoor);
+                GCPureArrayList.Add(sPure);
+                cmbGCCoors.Items.Add(txtGCTitle.Text);
+                cmbGCCoors.SelectedIndex = cmbGCCoors.Items.Count - 1;
+            }
+            // A replaced entry keeps its index, so the target is taken over here.
+            cmbGCCoors_SelectedIndexChanged(cmbGCCoors);
+
+            SaveGCPositions();
+
+            PageAfterFade = frmM.CurPage;
+            SubPageAfterFade = 0;
+            DoFadeOut(AFadeDirection.LeftToRight);
+        }
+
+        private void btnGCCancel_MouseUp(object sender, MouseEventArgs e, bool Movable)
+        {
+            // Back to the geocaching view; the entry form's text is dropped.
+            PageAfterFade = frmM.CurPage;
+            SubPageAfterFade = 0;
+            DoFadeOut(AFadeDirection.LeftToRight);
+        }
+
+        /// <summary>
+        /// Sets the target from the selected entry's "lat|lon" pair. Entry 0 means no target.
+        /// </summary>
+        private void cmbGCCoors_SelectedIndexChanged(object sender)
+        {
+            if (cmbGCCoors.SelectedIndex < 1)
+            {
+                GCPosition = new MyGPSPosition();
+                return;
+            }
+
+            try
+            {
+                string[] arrCoor = ((string)GCArrayList[cmbGCCoors.SelectedIndex - 1]).Split('|');
+                MyGPSPosition pos = new MyGPSPosition();
+                pos.Latitude = Convert.ToDecimal(arrCoor[0], CultureInfo.InvariantCulture);
+                pos.Longitude = Convert.ToDecimal(arrCoor[1], CultureInfo.InvariantCulture);
+                GCPosition = pos;
+            }
+            catch
+            {
+                // An empty slot left by LoadGCPositions holds no coordinates.
+                GCPosition = new MyGPSPosition();
+            }
+        }
+
+        /// <summary>
         /// Accepts either a comma or a point as decimal separator, parsed with en-US rules whatever
         /// the device culture. For example, "50,12345" gives 50.12345. Returns false instead of
         /// throwing on bad input.

@@ -494,6 +494,135 @@ namespace GWatch
         }
 
         /// <summary>
+        /// Builds the sessions page once: year, month and session pickers, the GPX and CSV export
+        /// buttons, and OK and Cancel in the bottom bar.
+        /// </summary>
+        private void InitSessions()
+        {
+            if (SessionsLoaded)
+            {
+                return;
+            }
+
+            APage pSessions = new APage();
+            pSessions.Name = "pSessions";
+
+            ASubPage sSessions = new ASubPage();
+            sSessions.Name = "sSessions";
+            sSessions.MovableRect = new Rectangle(0, 0, AScale.FullWidth(), AScale.FullHeight() - 40);
+
+            ALabel lblSessions = new ALabel();
+            lblSessions.Owner = this;
+            lblSessions.Rectangle = new Rectangle(7, 7, AScale.FullWidth() - 14, 30);
+            lblSessions.Text = Variables.Languages[45];
+            lblSessions.LangID = 45;
+            sSessions.Movable.Add(lblSessions);
+
+            // The years run from the oldest session file to now. The file's creation time is used,
+            // as cmbMonth_SelectedIndexChanged lists the sessions by it.
+            int firstYear = DateTime.Now.Year;
+            if (System.IO.Directory.Exists(Functions.StartupPath + @"\sessions"))
+            {
+                foreach (string file in System.IO.Directory.GetFiles(Functions.StartupPath + @"\sessions\"))
+                {
+                    int year = new System.IO.FileInfo(file).CreationTime.Year;
+                    if (year < firstYear)
+                    {
+                        firstYear = year;
+                    }
+                }
+            }
+
+            cmbYear = new ACmbBox();
+            cmbYear.Name = "cmbYear";
+            cmbYear.Owner = this;
+            cmbYear.Top = sSessions.GetNextMovableY() / AScale.Ratio;
+            for (int y = firstYear; y <= DateTime.Now.Year; y++)
+            {
+                cmbYear.Items.Add(y.ToString());
+            }
+            cmbYear.SelectedIndex = cmbYear.Items.Count - 1;
+            cmbYear.SelectedIndexChanged += new ACmbBox.SelectedIndexChangedHandler(cmbMonth_SelectedIndexChanged);
+            sSessions.Movable.Add(cmbYear);
+
+            cmbMonth = new ACmbBox();
+            cmbMonth.Name = "cmbMonth";
+            cmbMonth.Owner = this;
+            cmbMonth.Top = sSessions.GetNextMovableY() / AScale.Ratio;
+            // Item i is month i + 1, which is how cmbMonth_SelectedIndexChanged reads it.
+            string[] monthNames = System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.MonthNames;
+            for (int m = 0; m < 12; m++)
+            {
+                cmbMonth.Items.Add(monthNames[m]);
+            }
+            cmbMonth.SelectedIndex = DateTime.Now.Month - 1;
+            cmbMonth.SelectedIndexChanged += new ACmbBox.SelectedIndexChangedHandler(cmbMonth_SelectedIndexChanged);
+            sSessions.Movable.Add(cmbMonth);
+
+            cmbSessions = new ACmbBox();
+            cmbSessions.Name = "cmbSessions";
+            cmbSessions.Owner = this;
+            cmbSessions.Top = sSessions.GetNextMovableY() / AScale.Ratio;
+            sSessions.Movable.Add(cmbSessions);
+
+            lblExport = new ALabel();
+            lblExport.Name = "lblExport";
+            lblExport.Owner = this;
+            lblExport.Rectangle = new Rectangle(7, sSessions.GetNextMovableY() / AScale.Ratio + 7, AScale.FullWidth() - 14, 30);
+            lblExport.Text = Variables.Languages[56];
+            lblExport.LangID = 56;
+            sSessions.Movable.Add(lblExport);
+
+            btnGPX = new AButton();
+            btnGPX.Name = "btnGPX";
+            btnGPX.Owner = this;
+            btnGPX.Rectangle = new Rectangle(0, sSessions.GetNextMovableY() / AScale.Ratio, AScale.FullWidth() / 2, 40);
+            btnGPX.Image = ASkin.PNGFromFile(@"sessions\gpx");
+            btnGPX.Image_p = ASkin.PNGFromFile(@"sessions\gpx_p");
+            btnGPX.MouseUp += new AControl.MouseUpHandler(btnGPX_MouseUp);
+            btnGPX.Cache(Wallpaper);
+            sSessions.Movable.Add(btnGPX);
+
+            btnCSV = new AButton();
+            btnCSV.Name = "btnCSV";
+            btnCSV.Owner = this;
+            // Same row as the GPX button, in the right half.
+            btnCSV.Rectangle = new Rectangle(AScale.FullWidth() / 2, btnGPX.Top / AScale.Ratio, AScale.FullWidth() / 2, 40);
+            btnCSV.Image = ASkin.PNGFromFile(@"sessions\csv");
+            btnCSV.Image_p = ASkin.PNGFromFile(@"sessions\csv_p");
+            btnCSV.MouseUp += new AControl.MouseUpHandler(btnCSV_MouseUp);
+            btnCSV.Cache(Wallpaper);
+            sSessions.Movable.Add(btnCSV);
+
+            btnSessionCancel = new AButton();
+            btnSessionCancel.Name = "btnSessionCancel";
+            btnSessionCancel.Owner = this;
+            btnSessionCancel.Rectangle = new Rectangle(0, AScale.FullHeight() - 40, AScale.FullWidth() / 2, 40);
+            btnSessionCancel.Image = ASkin.PNGFromFile(@"browser\cancel");
+            btnSessionCancel.Image_p = ASkin.PNGFromFile(@"browser\cancel_p");
+            btnSessionCancel.MouseUp += new AControl.MouseUpHandler(btnSessionCancel_MouseUp);
+            btnSessionCancel.Cache(Wallpaper);
+            sSessions.Sticky.Add(btnSessionCancel);
+
+            btnSessionOK = new AButton();
+            btnSessionOK.Name = "btnSessionOK";
+            btnSessionOK.Owner = this;
+            btnSessionOK.Rectangle = new Rectangle(AScale.FullWidth() / 2, AScale.FullHeight() - 40, AScale.FullWidth() / 2, 40);
+            btnSessionOK.Image = ASkin.PNGFromFile(@"browser\ok");
+            btnSessionOK.Image_p = ASkin.PNGFromFile(@"browser\ok_p");
+            btnSessionOK.MouseUp += new AControl.MouseUpHandler(btnSessionOK_MouseUp);
+            btnSessionOK.Cache(Wallpaper);
+            sSessions.Sticky.Add(btnSessionOK);
+
+            // The session list is filled only now that cmbSessions exists.
+            cmbMonth_SelectedIndexChanged(cmbMonth);
+
+            pSessions.SubPages.Add(sSessions);
+            frmM.Pages.Add(pSessions);
+            SessionsLoaded = true;
+        }
+
+        /// <summary>
         /// Builds the GPS status page once; the GPSLoaded flag stops a second call from adding a
         /// duplicate page.
         /// </summary>
