@@ -43,6 +43,7 @@ namespace GWatch {
                 sf.Alignment = StringAlignment.Near;
                 sf.LineAlignment = StringAlignment.Center;
                 g.DrawString(Text, this.fnt, this.col, r, sf);
+                g.ReleaseHdc(hdc);
             }
             using(Graphics g = Graphics.FromImage(CachedPressed)) {
                 g.DrawImage(Wallpaper, new Rectangle(0, 0, Rectangle.Width, Rectangle.Height), Rectangle, GraphicsUnit.Pixel);
@@ -57,6 +58,7 @@ namespace GWatch {
                 sf.Alignment = StringAlignment.Near;
                 sf.LineAlignment = StringAlignment.Center;
                 g.DrawString(Text, this.fnt, this.col, r, sf);
+                g.ReleaseHdc(hdc);
             }
         }
         

@@ -495,12 +495,12 @@ namespace GWatch
 
         #region DoubleBuffering
         /// <summary>
-        /// A screen-sized 16-bit RGB565 bitmap is created for each paint and freed by
-        /// DisposeBackBuffer after it has been copied to the screen.
+        /// A screen-sized 32-bit RGB bitmap (libgdiplus cannot draw into 16-bit ones) is created
+        /// for each paint and freed by DisposeBackBuffer after it has been copied to the screen.
         /// </summary>
         private void PrepareBackBuffer()
         {
-            myBackBuffer = ABmp.ABitmap.Bmp(Screen.PrimaryScreen.WorkingArea.Width, Screen.PrimaryScreen.WorkingArea.Height, PixelFormat.Format16bppRgb565);
+            myBackBuffer = ABmp.ABitmap.Bmp(Screen.PrimaryScreen.WorkingArea.Width, Screen.PrimaryScreen.WorkingArea.Height, PixelFormat.Format32bppRgb);
             myBackBufferGraphics = Graphics.FromImage(myBackBuffer);
         }
 

@@ -289,8 +289,8 @@ namespace GWatch {
 		private Graphics myBackBufferGraphics;
 
 		private void PrepareBackBuffer() {
-			// 16-bit RGB565 format for the back buffer.
-			myBackBuffer = ABmp.ABitmap.Bmp(Screen.PrimaryScreen.WorkingArea.Width, Screen.PrimaryScreen.WorkingArea.Height,System.Drawing.Imaging.PixelFormat.Format16bppRgb565);
+			// 32-bit RGB format for the back buffer (libgdiplus cannot draw into 16-bit ones).
+			myBackBuffer = ABmp.ABitmap.Bmp(Screen.PrimaryScreen.WorkingArea.Width, Screen.PrimaryScreen.WorkingArea.Height,System.Drawing.Imaging.PixelFormat.Format32bppRgb);
 			myBackBufferGraphics = Graphics.FromImage(myBackBuffer);
 		}
 

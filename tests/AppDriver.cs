@@ -1,0 +1,197 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using GWatch;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace GWatch.Tests
+{
+    /// <summary>
+    /// Starts the real frmMain on the headless screen as Program.Main does and drives it the way a
+    /// user does: taps go through the form's own mouse events, keys through its key events.
+    /// </summary>
+    public class AppDriver : IDisposable
+    {
+        public static readonly string AppFolder = Path.GetDirectoryName(new Uri(typeof(frmMain).Assembly.CodeBase).LocalPath);
+        public static readonly string SoundFile = Path.Combine(AppFolder, "alarm.wav");
+        public frmMain Form;
+
+        /// <summary>
+        /// Clears the stored settings and the process-wide state a previous run left, so every
+        /// start is a first start unless keepSettings is set.
+        /// </summary>
+        public AppDriver(bool keepSettings = false, Action beforeStart = null)
+        {
+            if (!keepSettings)
+            {
+                try { Microsoft.Win32.Registry.CurrentUser.DeleteSubKeyTree(@"Software\syvarel"); } catch (ArgumentException) { }
+                Variables.MetricUnits = true; Variables.AutoSplitInt = 0; Variables.AutoSplitUnit = 0;
+                Variables.CVibrate = true; Variables.CSoundPlay = true; Variables.AlwaysOn = false;
+                Variables.LapTime = false; Variables.HapticFeedback = true; Variables.Animations = true;
+                Variables.ButtonStartStop = ""; Variables.ButtonSplit = ""; Variables.ButtonBacklight = "";
+                Variables.BacklightOffAfterKeyPress = true; Variables.GCSave = true; Variables.Language = "english";
+                Variables.GPSOn = false; Variables.GPSDriver = 0; Variables.COMPort = "COM1:"; Variables.Baudrate = 4800;
+                Variables.LastFolder = "\\"; Variables.BTAddress = ""; Variables.BTName = "";
+            }
+            File.WriteAllBytes(SoundFile, new byte[44]);
+            Variables.CSound = SoundFile;
+            Variables.IsDisplayOff = false;
+            Variables.gps = null;
+            Variables.SndPlayer = new SoundPlayer();
+            ACtrls.AForm.MouseMoveTop = 0;
+            if (beforeStart != null) beforeStart();
+            Form = new frmMain();
+            Form.Show();
+            Pump(300);
+            WaitUntil(() => Get<bool>("MenuLoaded"));
+        }
+
+        public T Get<T>(string field)
+        {
+            return (T)typeof(frmMain).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(Form);
+        }
+
+        public void Set(string field, object value)
+        {
+            typeof(frmMain).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(Form, value);
+        }
+
+        public object Call(string method, params object[] args)
+        {
+            return typeof(frmMain).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Form, args);
+        }
+
+        public ACtrls.AForm Pages { get { return Get<ACtrls.AForm>("frmM"); } }
+        public string Page { get { return Pages.CurrentPage.Name; } }
+        public string SubPage { get { return Pages.CurrentSubpage.Name; } }
+
+        public static void Pump(int ms)
+        {
+            DateTime end = DateTime.Now.AddMilliseconds(ms);
+            do
+            {
+                Application.DoEvents();
+                Thread.Sleep(5);
+            } while (DateTime.Now < end);
+        }
+
+        public static void WaitUntil(Func<bool> done, int ms = 10000)
+        {
+            DateTime end = DateTime.Now.AddMilliseconds(ms);
+            while (!done())
+            {
+                Assert.True(DateTime.Now < end, "timed out");
+                Application.DoEvents();
+                Thread.Sleep(5);
+            }
+        }
+
+        /// <summary>Waits for a page transition to finish.</summary>
+        public void Settle()
+        {
+            Pump(50);
+            WaitUntil(() => !Get<bool>("FadeOut"));
+            Pump(50);
+        }
+
+        static void Raise(Control c, string name, EventArgs e)
+        {
+            typeof(Control).GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { e.GetType() }, null).Invoke(c, new object[] { e });
+        }
+
+        /// <summary>Taps the screen at (x, y) and waits for any transition it starts.</summary>
+        public void Tap(int x, int y)
+        {
+            Press(x, y);
+            Release(x, y);
+        }
+
+        public void Press(int x, int y)
+        {
+            Raise(Form, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, x, y, 0));
+            Pump(20);
+        }
+
+        public void Release(int x, int y)
+        {
+            Raise(Form, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, x, y, 0));
+            Settle();
+        }
+
+        /// <summary>Swipes horizontally across the screen at height y.</summary>
+        public void Swipe(int fromX, int toX, int y)
+        {
+            Raise(Form, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, fromX, y, 0));
+            Raise(Form, "OnMouseMove", new MouseEventArgs(MouseButtons.Left, 1, toX, y, 0));
+            Raise(Form, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, toX, y, 0));
+            Settle();
+        }
+
+        /// <summary>Taps the centre of the named control of the current subpage.</summary>
+        public void Tap(string control)
+        {
+            Rectangle r = Find(control).Rectangle;
+            Tap(r.Left + r.Width / 2, r.Top + ACtrls.AForm.MouseMoveTop + r.Height / 2);
+        }
+
+        public ACtrls.AControl Find(string control)
+        {
+            foreach (ACtrls.AControl c in Pages.CurrentSubpage.Sticky)
+                if (c.Name == control && c.Visible) return c;
+            foreach (ACtrls.AControl c in Pages.CurrentSubpage.Movable)
+                if (c.Name == control && c.Visible) return c;
+            throw new Exception("no visible control " + control + " on " + SubPage);
+        }
+
+        /// <summary>A key pressed on the device keyboard, as it reaches the hidden txtInput.</summary>
+        public void Key(Keys key)
+        {
+            TextBox input = Get<TextBox>("txtInput");
+            typeof(Control).GetMethod("OnKeyUp", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(input, new object[] { new KeyEventArgs(key) });
+            Pump(50);
+        }
+
+        /// <summary>Types text into the focused field through the hidden txtInput.</summary>
+        public void Type(string text)
+        {
+            Get<TextBox>("txtInput").Text = text;
+            Pump(50);
+        }
+
+        /// <summary>Opens the menu from the bottom bar of the current page.</summary>
+        public void OpenMenu()
+        {
+            foreach (ACtrls.AControl c in Pages.CurrentSubpage.Sticky)
+                if (c.Name != null && c.Name.EndsWith("Menu") && c.Visible) { Tap(c.Name); return; }
+            throw new Exception("no menu button on " + SubPage);
+        }
+
+        /// <summary>Taps the menu entry with the given language text, paging with Next.</summary>
+        public void Menu(int langId)
+        {
+            OpenMenu();
+            for (int i = 0; i < 3; i++)
+            {
+                foreach (ACtrls.AControl c in Pages.CurrentSubpage.Sticky)
+                    if (c is AMenuItem && c.LangID == langId) { Tap(c.Left + 100, c.Top + c.Height / 2); return; }
+                Tap(180, 300);
+            }
+            throw new Exception("no menu entry " + langId);
+        }
+
+        public void Dispose()
+        {
+            if (Form != null && !Form.IsDisposed)
+            {
+                Form.Close();
+                Form.Dispose();
+            }
+            Pump(50);
+        }
+    }
+}
