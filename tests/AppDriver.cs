@@ -30,6 +30,8 @@ namespace GWatch.Tests
             if (!keepSettings)
             {
                 try { Microsoft.Win32.Registry.CurrentUser.DeleteSubKeyTree(@"Software\syvarel"); } catch (ArgumentException) { }
+            }
+            {
                 Variables.MetricUnits = true; Variables.AutoSplitInt = 0; Variables.AutoSplitUnit = 0;
                 Variables.CVibrate = true; Variables.CSoundPlay = true; Variables.AlwaysOn = false;
                 Variables.LapTime = false; Variables.HapticFeedback = true; Variables.Animations = true;
@@ -123,6 +125,15 @@ namespace GWatch.Tests
             Settle();
         }
 
+        /// <summary>Taps another form of the app, such as the file picker.</summary>
+        public static void TapOn(Form form, int x, int y)
+        {
+            Raise(form, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, x, y, 0));
+            Pump(20);
+            Raise(form, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, x, y, 0));
+            Pump(100);
+        }
+
         /// <summary>Swipes horizontally across the screen at height y.</summary>
         public void Swipe(int fromX, int toX, int y)
         {
@@ -135,8 +146,17 @@ namespace GWatch.Tests
         /// <summary>Taps the centre of the named control of the current subpage.</summary>
         public void Tap(string control)
         {
-            Rectangle r = Find(control).Rectangle;
-            Tap(r.Left + r.Width / 2, r.Top + ACtrls.AForm.MouseMoveTop + r.Height / 2);
+            Tap(Find(control));
+        }
+
+        /// <summary>
+        /// Taps a control of the current subpage where it is on screen, at x offset dx from its
+        /// left edge (its middle when dx is negative).
+        /// </summary>
+        public void Tap(ACtrls.AControl c, int dx = -1)
+        {
+            int top = Pages.CurrentSubpage.Movable.Contains(c) ? ACtrls.AForm.MouseMoveTop : 0;
+            Tap(c.Left + (dx < 0 ? c.Width / 2 : dx), c.Top + top + c.Height / 2);
         }
 
         public ACtrls.AControl Find(string control)
@@ -174,7 +194,7 @@ namespace GWatch.Tests
         /// <summary>Taps the menu entry with the given language text, paging with Next.</summary>
         public void Menu(int langId)
         {
-            OpenMenu();
+            if (Page != "pMenu") OpenMenu();
             for (int i = 0; i < 3; i++)
             {
                 foreach (ACtrls.AControl c in Pages.CurrentSubpage.Sticky)

@@ -162,7 +162,10 @@ namespace GWatch
             System.Diagnostics.ProcessStartInfo psi = new System.Diagnostics.ProcessStartInfo();
             psi.UseShellExecute = true;
 
-            psi.FileName = "http://www.syvarel.de";
+            // Mono's shell execute does not hand a URL on to the desktop, so its opener is started
+            // with the address.
+            psi.FileName = "xdg-open";
+            psi.Arguments = "http://www.syvarel.de";
             System.Diagnostics.Process.Start(psi);
         }
 

@@ -425,10 +425,10 @@ namespace GWatch
                     {
                         if ((Writer == null) || (Writer.FileName != subDirectory))
                         {
-                            // Only the first ".txt" and the sessions folder prefix are stripped,
-                            // leaving the bare session name that the export handlers rebuild the
-                            // path from.
-                            cmbSessions.Items.Add(subDirectory.Replace(".txt", "").Replace(Functions.StartupPath + "\\sessions\\", ""));
+                            // The ".txt" and the sessions folder prefix (with the '/' Mono puts after it)
+                            // are stripped, leaving the bare session name that the export handlers
+                            // rebuild the path from.
+                            cmbSessions.Items.Add(subDirectory.Replace(".txt", "").Replace(Functions.StartupPath + "\\sessions\\", "").TrimStart('/'));
                         }
                     }
                 }

@@ -524,9 +524,10 @@ namespace GWatch
             {
                 LangName = "";
                 Credits = "";
-                // shortName is the file name with the folder prefix removed, for example "de.txt".
+                // shortName is the file name with the folder prefix (and the '/' Mono puts after it)
+                // removed, for example "de.txt".
                 // Without ".txt" it becomes the language key compared with Variables.Language.
-                string shortName = filename.Replace(Functions.StartupPath + "\\lang\\", "");
+                string shortName = filename.Replace(Functions.StartupPath + "\\lang\\", "").TrimStart('/');
 
                 string[] nameParts = shortName.Split('.');
                 if (nameParts[1] == "txt")

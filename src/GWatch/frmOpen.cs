@@ -141,10 +141,11 @@ namespace GWatch {
 					ao.Owner = this;
 					ao.Directory = true;
 					ao.Top = s.GetNextMovableY()/ACtrls.AScale.Ratio;
-					// Strips the folder prefix and any separators to leave a bare name. Because
+					// Strips the folder prefix and any separators ('\\' or the '/' Mono joins
+					// with) to leave a bare name. Because
 					// Replace removes every match, a name that also contains the folder path text
 					// loses that part too.
-					ao.Text = dir.Replace(CurDir,"").Replace("\\","");
+					ao.Text = dir.Replace(CurDir,"").Replace("\\","").Replace("/","");
 					ao.MouseUp += new ACtrls.AControl.MouseUpHandler(ao_MouseUp);
 					ao.TransformIcon(imgFolder);
 					s.Movable.Add(ao);
@@ -169,7 +170,7 @@ namespace GWatch {
 						AOpenItem ao = new AOpenItem();
 						ao.Owner = this;
 						ao.Top = s.GetNextMovableY()/ACtrls.AScale.Ratio;
-						ao.Text = file.Replace(CurDir,"").Replace("\\","");
+						ao.Text = file.Replace(CurDir,"").Replace("\\","").Replace("/","");
 						ao.MouseUp += new ACtrls.AControl.MouseUpHandler(aoFile_MouseUp);
 						// Uses the file's own icon when it has one and falls back to the generic
 						// file image.
