@@ -159,6 +159,22 @@ namespace GWatch.Tests
             Tap(c.Left + (dx < 0 ? c.Width / 2 : dx), c.Top + top + c.Height / 2);
         }
 
+        /// <summary>Steps a combo box with its right arrow until the item at index is selected.</summary>
+        public void Select(string combo, int index)
+        {
+            ACtrls.ACmbBox c = (ACtrls.ACmbBox)Find(combo);
+            for (int i = 0; i < c.Items.Count && c.SelectedIndex != index; i++)
+                Tap(c.Left + c.Width - 4, c.Top + ACtrls.AForm.MouseMoveTop + c.Height / 2);
+            Assert.Equal(index, c.SelectedIndex);
+        }
+
+        /// <summary>Removes the session and export files runs leave in the app folder.</summary>
+        public static void ClearFiles()
+        {
+            foreach (string d in new[] { "sessions", "exports" })
+                if (Directory.Exists(Path.Combine(AppFolder, d))) Directory.Delete(Path.Combine(AppFolder, d), true);
+        }
+
         public ACtrls.AControl Find(string control)
         {
             foreach (ACtrls.AControl c in Pages.CurrentSubpage.Sticky)
@@ -212,6 +228,84 @@ namespace GWatch.Tests
                 Form.Dispose();
             }
             Pump(50);
+        }
+    }
+
+    /// <summary>
+    /// Closes every message box the app shows while it is alive (MessageBox.Show would block the
+    /// test) and keeps their texts. It polls from a UI timer, which also ticks in the modal loop.
+    /// </summary>
+    public class MessageBoxCloser : IDisposable
+    {
+        public readonly System.Collections.Generic.List<string> Texts = new System.Collections.Generic.List<string>();
+        readonly System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
+
+        public MessageBoxCloser()
+        {
+            timer.Interval = 100;
+            timer.Tick += delegate
+            {
+                foreach (Form f in new System.Collections.ArrayList(Application.OpenForms))
+                {
+                    if (!f.GetType().Name.Contains("MessageBox")) continue;
+                    FieldInfo text = f.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);
+                    Texts.Add(text != null ? (string)text.GetValue(f) : f.Text);
+                    f.Close();
+                }
+            };
+            timer.Start();
+        }
+
+        public void Dispose() { timer.Stop(); timer.Dispose(); }
+    }
+
+    /// <summary>
+    /// The GPS receiver stand-in (stubs/gps/feeder.py) on COM1: in the app folder, playing a
+    /// track of "lat;lon;alt" rows written to a temporary file.
+    /// </summary>
+    public class Feeder : IDisposable
+    {
+        public const double Lat = 50.110920, Lon = 8.682127, Alt = 112.0;
+        readonly string track = Path.GetTempFileName();
+        public readonly System.Diagnostics.Process Process;
+
+        public Feeder(System.Collections.Generic.IEnumerable<string> rows, double interval)
+        {
+            File.WriteAllLines(track, rows);
+            System.Diagnostics.ProcessStartInfo si = new System.Diagnostics.ProcessStartInfo("python3", string.Format(System.Globalization.CultureInfo.InvariantCulture,
+                "\"{0}\" --port COM1: --track \"{1}\" --dir \"{2}\" --interval {3}",
+                Path.Combine(AppDriver.AppFolder, "..", "stubs", "gps", "feeder.py"), track, AppDriver.AppFolder, interval));
+            si.UseShellExecute = false;
+            si.RedirectStandardOutput = true;
+            Process = System.Diagnostics.Process.Start(si);
+            Process.StandardOutput.ReadLine(); // the link exists once it printed
+        }
+
+        /// <summary>A row at the given metres east and north of the start point.</summary>
+        public static string At(double east, double north, double alt = Alt)
+        {
+            double lat = Lat + north / 111195.0;
+            double lon = Lon + east / (111195.0 * Math.Cos(Lat * Math.PI / 180));
+            return string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0:0.0000000};{1:0.0000000};{2:0.0}", lat, lon, alt);
+        }
+
+        public static System.Collections.Generic.IEnumerable<string> Repeat(string row, int n)
+        {
+            for (int i = 0; i < n; i++) yield return row;
+        }
+
+        public void Dispose()
+        {
+            if (!Process.HasExited)
+            {
+                // SIGTERM lets the feeder remove its link.
+                System.Diagnostics.Process.Start("kill", "-TERM " + Process.Id).WaitForExit();
+                Process.WaitForExit(5000);
+            }
+            Process.Dispose();
+            File.Delete(track);
+            string link = Path.Combine(AppDriver.AppFolder, "COM1:");
+            try { File.Delete(link); } catch (IOException) { }
         }
     }
 }

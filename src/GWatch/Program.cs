@@ -145,8 +145,8 @@ namespace GWatch
         private decimal GPSInactivityCount = 10;
         private bool GPSActive = false;
 
-        private MyGPSPosition LastPosition = new MyGPSPosition();
-        private MyGPSPosition LastSpeedPosition = new MyGPSPosition();
+        private MyGPSPosition LastPosition = null;
+        private MyGPSPosition LastSpeedPosition = null;
         private MyGPSPosition GCPosition = new MyGPSPosition();
         private long LastSpeedUpdate = 0;
         private long LastGCSpeedUpdate = 0;
