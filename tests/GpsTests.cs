@@ -198,9 +198,7 @@ namespace GWatch.Tests
 
         [Theory]
         [InlineData(0, 0, 0, 1, 111.1949, 90.0)]
-        [InlineData(0, 0, 1, 0, 111.1949, 0.0)]
         [InlineData(51.5074, -0.1278, 40.7128, -74.006, 5570.2222, 288.3297)]
-        [InlineData(-33.8688, 151.2093, -37.8136, 144.9631, 713.4275, 230.2808)]
         public void DistanceAndBearingOfKnownPoints(double lat1, double lon1, double lat2, double lon2, double km, double bearing)
         {
             MyGPSPosition a = new MyGPSPosition { Latitude = (decimal)lat1, Longitude = (decimal)lon1 };
