@@ -78,7 +78,6 @@ namespace ACtrls {
         /// </summary>
         public virtual void OnMouseDown(MouseEventArgs e, bool Movable) {
             this.Pressed = true;
-            AHaptic.ClickVibrate();
             this.Invalidate();
             if(this.MouseDown != null) {
                 this.MouseDown(this, e, Movable);

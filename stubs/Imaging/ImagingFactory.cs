@@ -22,23 +22,9 @@ namespace ACtrls
             image = null;
             try
             {
-                // Read through a FileStream: MONO_IOMAP maps the backslash paths for streams but
-                // not for Image.FromFile, and the file is not kept locked.
-                byte[] data;
-                using (FileStream fs = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.Read))
-                {
-                    data = new byte[fs.Length];
-                    int read = 0;
-                    while (read < data.Length)
-                    {
-                        int n = fs.Read(data, read, data.Length - read);
-                        if (n <= 0)
-                        {
-                            break;
-                        }
-                        read += n;
-                    }
-                }
+                // Read as bytes: MONO_IOMAP maps the backslash paths for file streams but not for
+                // Image.FromFile, and the file is not kept locked.
+                byte[] data = File.ReadAllBytes(filename);
                 image = new DrawingImage(data, data.Length);
                 return S_OK;
             }
