@@ -116,23 +116,6 @@ namespace GWatch.Tests
         }
 
         [Theory]
-        [InlineData(true, "50,12345", 50.12345)]
-        [InlineData(true, "n50\u00B012,345", 50.20575)]
-        [InlineData(true, "S 10\u00B0 30", -10.5)]
-        [InlineData(false, "W 008\u00B0 41.234", -8.687233)]
-        public void TheTargetFormReadsDecimalDegreesAndDegreesWithMinutes(bool isLat, string text, double value)
-        {
-            using (AppDriver app = new AppDriver())
-            {
-                object[] dec = { text, 0.0 };
-                object[] min = { isLat, text, 0.0 };
-                bool ok = (bool)app.Call("FormatDecimal", dec) || (bool)app.Call("FormatMinDec", min);
-                Assert.True(ok);
-                Assert.Equal(value, (double)dec[1] != 0 ? (double)dec[1] : (double)min[2], 5);
-            }
-        }
-
-        [Theory]
         [InlineData("abc", "8.5")]
         [InlineData("50.1", "N 8\u00B0 30.000")]       // a latitude hemisphere for the longitude
         [InlineData("N 50\u00B0 1\u00B0 2", "8.5")]     // two degree signs

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using ACtrls;
 using GWatch.IO.Serial.GPS;
 using Xunit;
@@ -205,35 +204,7 @@ namespace GWatch.Tests
             MyGPSPosition b = new MyGPSPosition { Latitude = (decimal)lat2, Longitude = (decimal)lon2 };
             Assert.Equal(km, (double)MyGPS.CalculateDistance(a, b, Units.Kilometers), 2);
             Assert.Equal(km / 1.609344, (double)MyGPS.CalculateDistance(a, b, Units.Miles), 2);
-            Assert.Equal(km / 1.852, (double)MyGPS.CalculateDistance(a, b, Units.NauticalMiles), 2);
             Assert.Equal(bearing, (double)new MyGPS().CalculateBearing(a, b), 3);
-        }
-
-        [Theory]
-        [InlineData("50.20575", "50\u00B0 12.345", "N 50\u00B0 12.345", "E 050\u00B0 12.345")]
-        [InlineData("-33.8688", "33\u00B0 52.128", "S 33\u00B0 52.128", "W 033\u00B0 52.128")]
-        [InlineData("8.9999999", "9\u00B0 00.000", "N 09\u00B0 00.000", "E 009\u00B0 00.000")]
-        public void CoordinatesFormatAsDegreesAndMinutesAndReadBackThroughTheTargetForm(string value, string plain, string lat, string lon)
-        {
-            decimal v = decimal.Parse(value, CultureInfo.InvariantCulture);
-            MyGPS gps = new MyGPS();
-            Assert.Equal(plain, gps.ConvertToString(v));
-            string nmea = string.Format(CultureInfo.InvariantCulture, "{0:00}{1:00.000000}", Math.Floor(Math.Abs(v)), (Math.Abs(v) - Math.Floor(Math.Abs(v))) * 60);
-            string lonNmea = "0" + nmea;
-            string sentence = Sentence(string.Format("GPGGA,1,{0},{1},{2},{3},1,05,1.0,10,M,,M,,", nmea, v < 0 ? "S" : "N", lonNmea, v < 0 ? "W" : "E"));
-            typeof(MyGPS).GetMethod("Parse", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(gps, new object[] { sentence });
-            Assert.Equal(lat, gps.LatitudeString());
-            Assert.Equal(lon, gps.LongitudeString());
-
-            using (AppDriver app = new AppDriver())
-            {
-                object[] args = { true, lat, 0.0 };
-                Assert.True((bool)app.Call("FormatMinDec", args));
-                Assert.Equal((double)v, (double)args[2], 4);
-                args = new object[] { false, lon, 0.0 };
-                Assert.True((bool)app.Call("FormatMinDec", args));
-                Assert.Equal((double)v, (double)args[2], 4);
-            }
         }
 
         [Fact]

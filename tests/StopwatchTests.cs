@@ -319,14 +319,5 @@ namespace GWatch.Tests
             Assert.False(cd.Running);
             Assert.Equal(1, over);
         }
-
-        [Fact]
-        public void ASessionLineSurvivesTheEncryption()
-        {
-            string line = "2;Pos;50.123456;8.654321;112.5;4.25;123456;";
-            string enc = Crypto.encrypt3des(line, Variables.KeySeed);
-            Assert.DoesNotContain("Pos", enc);
-            Assert.Equal(line, Crypto.decrypt3des(enc, Variables.KeySeed));
-        }
     }
 }

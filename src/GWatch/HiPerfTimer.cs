@@ -1,5 +1,4 @@
 using System;
-using System.ComponentModel;
 using System.Runtime.InteropServices;
 
 namespace GWatch
@@ -20,11 +19,7 @@ namespace GWatch
 
         public HiPerfTimer()
         {
-            if (QueryPerformanceFrequency(out freq) == 0)
-            {
-                // no high-resolution counter on this device
-                throw new Win32Exception();
-            }
+            QueryPerformanceFrequency(out freq);
         }
 
         /// <summary>

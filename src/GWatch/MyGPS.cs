@@ -241,8 +241,6 @@ namespace GWatch
             {
                 case Units.Miles:
                     return Misc.MetersToMiles((decimal)(km * 1000));
-                case Units.NauticalMiles:
-                    return (decimal)(km / 1.852);
             }
             return (decimal)km;
         }

@@ -16,7 +16,6 @@ namespace GWatch
             PowerButtonOn,
             PowerIdle,
             PowerBacklightIdleOff,
-            PowerUnattended,
             PowerOff
         }
 
@@ -56,7 +55,6 @@ namespace GWatch
         private const int POWER_STATE_OFF = 0x00020000;
         private const int POWER_STATE_IDLE = 0x00100000;
         private const int POWER_STATE_SUSPEND = 0x00200000;
-        private const int POWER_STATE_UNATTENDED = 0x00400000;
         private const int POWER_STATE_USERIDLE = 0x01000000;
 
         // POWER_BROADCAST is Message, Flags, Length and the state name (MAX_PATH wide chars)
@@ -108,8 +106,6 @@ namespace GWatch
                             RaisePowerChange(PowerMode.PowerIdle);
                         else if ((State & POWER_STATE_USERIDLE) != 0)
                             RaisePowerChange(PowerMode.PowerBacklightIdleOff);
-                        else if ((State & POWER_STATE_UNATTENDED) != 0)
-                            RaisePowerChange(PowerMode.PowerUnattended);
                         else if ((State & POWER_STATE_ON) != 0)
                             RaisePowerChange(PowerMode.PowerOn);
                     }

@@ -32,7 +32,6 @@ namespace GWatch
             g.Clear(Variables.BGColor);
             StringFormat sf = new StringFormat();
             sf.Alignment = StringAlignment.Center;
-            sf.LineAlignment = StringAlignment.Center;
             SolidBrush b = new SolidBrush(Variables.FGColor);
             // The title sits just above the middle, the loading line just below it.
             Rectangle rTitle = new Rectangle(0, 0, this.ClientSize.Width, this.ClientSize.Height / 2);

@@ -14,8 +14,7 @@ namespace Microsoft.WindowsMobile.SharedSource.Bluetooth
     public enum BluetoothRadioMode
     {
         Off = 0,
-        On = 1,
-        Discoverable = 2
+        On = 1
     }
 
     public class BluetoothRadio

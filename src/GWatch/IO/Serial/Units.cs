@@ -6,7 +6,6 @@ namespace GWatch.IO.Serial.GPS
     public enum Units
     {
         Kilometers,
-        Miles,
-        NauticalMiles
+        Miles
     }
 }
