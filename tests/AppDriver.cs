@@ -265,7 +265,7 @@ namespace GWatch.Tests
     /// </summary>
     public class Feeder : IDisposable
     {
-        public const double Lat = 50.110920, Lon = 8.682127, Alt = 112.0;
+        public const double Lat = 50.110920, Lon = 8.682127, Alt = 112.4;
         readonly string track = Path.GetTempFileName();
         public readonly System.Diagnostics.Process Process;
 

@@ -81,6 +81,13 @@ namespace GWatch.Tests
                 Assert.Equal(new[] { none, "Edited" }, Items(app));
                 Targets(app).SelectedIndex = 1;
                 Assert.Equal(-12.5m, app.Get<MyGPSPosition>("GCPosition").Latitude);
+                app.Tap(Targets(app).Left + Targets(app).Width / 2, Targets(app).Top + Targets(app).Height / 2);
+                app.Tap(app.Get<AButton>("btnGCDelete"));
+            }
+            using (AppDriver app = new AppDriver(keepSettings: true))
+            {
+                app.Menu(65);
+                Assert.Equal(new[] { none }, Items(app));     // no blank target once all are deleted
             }
         }
 

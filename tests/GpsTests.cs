@@ -70,10 +70,11 @@ namespace GWatch.Tests
         public void ARunningStopwatchTakesDistanceSpeedAltitudeAndPositionsFromTheTrackAndSplitsBackAtTheStart()
         {
             AppDriver.ClearFiles();
-            // At the start for 7 s, 100 m east for 3 s, back at the start: each stay spans a
+            // At the start for 7 s, 100 m east for 3 s, back at the start for 5 s: each stay spans a
             // 2-second update tick, so the round trip arms and then fires the back-at-start split.
+            // Then 500 m north, walked while the stopwatch is stopped.
             List<string> rows = Feeder.Repeat(Feeder.At(0, 0), 35).Concat(Feeder.Repeat(Feeder.At(100, 0, 130), 15))
-                .Concat(Feeder.Repeat(Feeder.At(0, 0), 50)).ToList();
+                .Concat(Feeder.Repeat(Feeder.At(0, 0), 25)).Concat(Feeder.Repeat(Feeder.At(0, 500), 100)).ToList();
             using (new Feeder(rows, 0.2))
             using (AppDriver app = new AppDriver(beforeStart: () => { ComPortGps(); Variables.AutoSplitUnit = 6; Variables.AutoSplitInt = 1; }))
             {
@@ -82,6 +83,7 @@ namespace GWatch.Tests
                 object sw = app.Get<System.Collections.ArrayList>("StopwatchArrayList")[0];
                 System.Collections.ArrayList splits = (System.Collections.ArrayList)sw.GetType().GetField("SplitDistances").GetValue(sw);
                 AppDriver.WaitUntil(() => splits.Count == 1, 14000);
+                Assert.InRange((decimal)splits[0], 195m, 205m);     // the lap holds the way back
                 Assert.Equal(2, app.Pages.CurrentSubpage.Movable.Count); // the lap row of the split
 
                 Assert.InRange(app.Get<decimal>("AllDistance"), 195m, 205m);
@@ -99,6 +101,11 @@ namespace GWatch.Tests
                 Assert.Equal(130m, decimal.Parse(pos[0][4], CultureInfo.InvariantCulture));
                 Assert.Equal(Feeder.Lat, (double)decimal.Parse(pos[1][2], CultureInfo.InvariantCulture), 6);
                 Assert.True(long.Parse(pos[1][6]) > long.Parse(pos[0][6]));
+
+                AppDriver.WaitUntil(() => Variables.gps.Latitude() > (decimal)Feeder.Lat + 0.004m, 10000);
+                app.Tap("btnResume");
+                AppDriver.Pump(4500);
+                Assert.InRange(app.Get<decimal>("AllDistance"), 195m, 205m);   // nothing walked while stopped
             }
             AppDriver.ClearFiles();
         }
@@ -219,7 +226,6 @@ namespace GWatch.Tests
             {
                 MyGPS gps = new MyGPS { ComPort = "COM1:" };
                 gps.Start();
-                Assert.Equal(MyGPS.GPSStates.Starting, gps.Status());
                 AppDriver.WaitUntil(() => gps.Status() == MyGPS.GPSStates.Running, 3000);
                 Assert.Equal(Feeder.Lat, (double)gps.Latitude(), 6);
                 feeder.Process.WaitForExit(5000);

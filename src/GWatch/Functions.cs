@@ -259,10 +259,8 @@ namespace GWatch
             {
                 unit = " m";
                 if (retVal == 0) return "";
-                // Convert.ToInt32 on a decimal rounds to even on its own, so adding 0.5 first
-                // gives e.g. 12.5 → 13.0 → 13. Negative values are not rounded symmetrically, e.g.
-                // -2.7 becomes -2.2 and prints -2.
-                return Convert.ToString(Convert.ToInt32(retVal + 0.5M)) + unit;
+                // Convert.ToInt32 on a decimal rounds to the nearest whole number on its own.
+                return Convert.ToString(Convert.ToInt32(retVal)) + unit;
             }
             else
             {
@@ -270,7 +268,7 @@ namespace GWatch
                 d = Misc.MetersToFeet(d);
                 retVal = d;
                 if (retVal == 0) return "";
-                return Convert.ToString(Convert.ToInt32(retVal + 0.5M)) + unit;
+                return Convert.ToString(Convert.ToInt32(retVal)) + unit;
             }
         }
         /// <summary>

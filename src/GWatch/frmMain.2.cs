@@ -505,7 +505,7 @@ namespace GWatch
                 {
                     // The slot count is the highest cor_ number, not the number of values. With
                     // cor_1 and cor_3 stored, three slots are made and slot 2 stays empty.
-                    int Counter = 1; 
+                    int Counter = 0; 
                     // Find number of GC coordinates
                     foreach (string sValueName in myKey.GetValueNames())
                     {

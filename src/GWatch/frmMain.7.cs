@@ -28,6 +28,12 @@ namespace GWatch
         /// </summary>
         private void tmrUpdate_Tick(object sender, EventArgs e)
         {
+            if (!SWRunning(false))
+            {
+                // A start or resume after a time with no stopwatch running begins from its first fix.
+                LastPosition = null;
+                LastSpeedPosition = null;
+            }
             if ((Variables.GPSOn) && (Variables.gps != null) && (Variables.gps.Status() == MyGPS.GPSStates.Running) && (GPSActive) && (Variables.gps.HDOP() < 6) && ((GeocachingLoaded || StopwatchLoaded) && (SWRunning(false) || ((cmbGCCoors != null) && (cmbGCCoors.SelectedIndex != 0 || frmM.CurrentPage.Name == "pGeocaching")))))
             {
                 MyGPSPosition pos = Variables.gps.GetPosition();
@@ -140,6 +146,7 @@ namespace GWatch
                             // checks, total distance and logging only happen on those ticks.
                             if (wps >= Variables.MinDist)
                             {
+                                AllDistance += wps;
                                 if (Variables.AutoSplitInt > 0 && Variables.AutoSplitUnit == 6)
                                 {
                                     // One tick is shared so that every stopwatch splitting on this
@@ -185,7 +192,6 @@ namespace GWatch
                                         nsw++;
                                     }
                                 }
-                                AllDistance += wps;
                                 // Speed is measured over the time since the last logged point, not
                                 // since the last tick.
                                 double Speed = Functions.CalcSpeed(wps, StopWatch.HighPerformance.Duration(LastPositionUpdate, tick));
