@@ -199,6 +199,31 @@ namespace GWatch.Tests
             Pump(50);
         }
 
+        /// <summary>
+        /// True when the screen already shows what a full repaint of the form draws, so nothing
+        /// that changed was left unpainted.
+        /// </summary>
+        public bool ScreenIsCurrent()
+        {
+            Pump(200);
+            byte[] shown = Shot();
+            Form.Refresh();
+            Pump(200);
+            return System.Linq.Enumerable.SequenceEqual(shown, Shot());
+        }
+
+        byte[] Shot()
+        {
+            using (Bitmap b = new Bitmap(Form.ClientSize.Width, Form.ClientSize.Height))
+            using (Graphics g = Graphics.FromImage(b))
+            using (MemoryStream m = new MemoryStream())
+            {
+                g.CopyFromScreen(Form.PointToScreen(Point.Empty), Point.Empty, b.Size);
+                b.Save(m, System.Drawing.Imaging.ImageFormat.Bmp);
+                return m.ToArray();
+            }
+        }
+
         /// <summary>Opens the menu from the bottom bar of the current page.</summary>
         public void OpenMenu()
         {

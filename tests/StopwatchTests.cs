@@ -45,6 +45,7 @@ namespace GWatch.Tests
                 StopWatch sw = Current(app);
                 Assert.False(sw.Running);
                 Assert.Equal(Functions.FormatTime(sw.GetTotalTime()), app.Get<ALabel>("lblTime").Text);
+                Assert.True(app.ScreenIsCurrent());
                 long stopped = sw.GetTotalTime();
                 AppDriver.Pump(300);
                 Assert.Equal(stopped, sw.GetTotalTime());
@@ -59,6 +60,7 @@ namespace GWatch.Tests
                 Assert.Empty(app.Pages.CurrentSubpage.Movable);
                 Assert.Equal("00:00.000", app.Get<ALabel>("lblTime").Text);
                 app.Find("btnStart");
+                Assert.True(app.ScreenIsCurrent());
             }
         }
 
@@ -89,6 +91,9 @@ namespace GWatch.Tests
                 app.Tap("btnSWAddAdd");
                 Assert.Equal(3, app.Form.StopwatchArrayList.Count);
                 Assert.Equal(3, app.Pages.CurrentSubpage.Movable.Count);
+                AControl first = (AControl)app.Pages.CurrentSubpage.Movable[0];
+                app.Tap(180, first.Top + first.Height / 2);    // reset before any start: no log yet
+                Assert.False(((StopWatch)app.Form.StopwatchArrayList[0]).Started);
 
                 app.Tap("btnSWAddStart");
                 foreach (StopWatch s in app.Form.StopwatchArrayList) Assert.True(s.Running);
@@ -136,6 +141,10 @@ namespace GWatch.Tests
         {
             using (AppDriver app = new AppDriver())
             {
+                app.Tap("lblActiveStopwatch");
+                app.Tap("btnSWAddAdd");        // a second stopwatch, never started
+                AControl first = (AControl)app.Pages.CurrentSubpage.Movable[0];
+                app.Tap(30, first.Top + first.Height / 2);
                 app.Tap("btnStart");
                 AppDriver.Pump(200);
                 app.Tap("btnSplit");
@@ -238,8 +247,15 @@ namespace GWatch.Tests
                 foreach (CountDown c in app.Form.CountdownArrayList) Assert.False(c.Running);
 
                 AControl row = (AControl)app.Pages.CurrentSubpage.Movable[0];
+                CountDown first = (CountDown)app.Form.CountdownArrayList[0];
+                first.Time = 1000;
+                app.Tap(180, row.Top + row.Height / 2);        // start it, then delete it running
+                Assert.True(first.Running);
                 app.Tap(230, row.Top + row.Height / 2);
-                Assert.True(((CountDown)app.Form.CountdownArrayList[0]).Deleted);
+                Assert.True(first.Deleted);
+                AppDriver.Pump(2500);
+                Assert.Equal("sCTOverview", app.SubPage);      // it never rings
+                Assert.False(Variables.SndPlayer.Playing());
                 Assert.Single(app.Pages.CurrentSubpage.Movable);
                 row = (AControl)app.Pages.CurrentSubpage.Movable[0];
                 app.Tap(30, row.Top + row.Height / 2);

@@ -16,7 +16,6 @@ namespace ACtrls {
         public event MouseUpHandler MouseUp;
 
         public string Name = "";
-        public bool Visible = true;
         public bool Pressed = false;
         public Form Owner;
         /// <summary>
@@ -27,6 +26,25 @@ namespace ACtrls {
 
         // Screen pixels
         private Rectangle rect = new Rectangle(0, 0, 0, 0);
+        private bool visible = true;
+
+        /// <summary>
+        /// A change repaints the whole owner, so the page shows what changed with it (the buttons
+        /// that swap places, a cleared list).
+        /// </summary>
+        public bool Visible {
+            get {
+                return this.visible;
+            }
+            set {
+                if(this.visible != value) {
+                    this.visible = value;
+                    if(this.Owner != null) {
+                        this.Owner.Invalidate();
+                    }
+                }
+            }
+        }
 
         public Rectangle Rectangle {
             get {

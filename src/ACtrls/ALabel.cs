@@ -8,7 +8,22 @@ namespace ACtrls {
     /// the whole text fits the rectangle.
     /// </summary>
     public class ALabel : AControl {
-        public string Text = "";
+        private string text = "";
+
+        /// <summary>
+        /// A change repaints the label on its owner.
+        /// </summary>
+        public string Text {
+            get {
+                return this.text;
+            }
+            set {
+                if(this.text != value) {
+                    this.text = value;
+                    this.Invalidate();
+                }
+            }
+        }
         public Color col = Color.WhiteSmoke;
         public Font fnt = new Font("Tahoma", 10, FontStyle.Bold);
         /// <summary>

@@ -559,6 +559,7 @@ namespace GWatch
                     // Countdowns are flagged rather than removed, for the same reason: IDs are
                     // indices into CountdownArrayList.
                     cd.Deleted = true;
+                    cd.Stop();
                     foreach (AOverviewItem AOItem in sCTOverview.Movable)
                     {
                         AOItem.Dispose();

@@ -124,6 +124,8 @@ namespace GWatch
                         // Reset replaces the stored object outright instead of clearing it, so
                         // every split list, distance and flag returns to its initial state.
                         StopwatchArrayList[oItem.ID] = new StopWatch(this);
+                        // As on the stopwatch page, a reset is logged only when a writer exists.
+                        if (Writer != null)
                         Writer.WriteData(oItem.ID + 1, "Reset", new decimal(0), new decimal(0), new decimal(0), 0, 
                             DateTime.Now.Year.ToString("D4") + DateTime.Now.Month.ToString("D2")
                             + DateTime.Now.Day.ToString("D2") + "_" + DateTime.Now.Hour.ToString("D2") +

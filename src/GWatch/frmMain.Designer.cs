@@ -828,7 +828,7 @@ namespace GWatch
             long Result = -1;
             foreach (StopWatch sw in StopwatchArrayList)
             {
-                if (Result == -1 || sw.StartTime < Result)
+                if (sw.Started && (Result == -1 || sw.StartTime < Result))
                 {
                     Result = sw.StartTime;
                 }
