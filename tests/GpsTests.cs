@@ -29,8 +29,10 @@ namespace GWatch.Tests
             return records;
         }
 
-        [Fact]
-        public void OptionsSwitchTheComPortReceiverOnAndTheGpsPageShowsItsFix()
+        [Theory]
+        [InlineData(1)] // NMEA from COM1: at 4800
+        [InlineData(0)] // the GPS Intermediate Driver, which reads COM1: too
+        public void OptionsSwitchTheReceiverOnAndTheGpsPageShowsItsFix(int driver)
         {
             // No fix (0,0) for the first two seconds, then the fix of the track.
             List<string> rows = Feeder.Repeat("0;0;0", 12).Concat(Feeder.Repeat(Feeder.At(0, 0), 100)).ToList();
@@ -40,9 +42,8 @@ namespace GWatch.Tests
                 app.Menu(46);
                 while (app.SubPage != "subGPSOptions") app.Tap("btnOptRight");
                 app.Tap("chkGPS");
-                app.Select("cmbGPSOptions", 1);
-                app.Select("cmbCOM", 1);
-                app.Select("cmbBaud", 2);
+                app.Select("cmbGPSOptions", driver);
+                if (driver == 1) { app.Select("cmbCOM", 1); app.Select("cmbBaud", 2); }
                 using (new Feeder(rows, 0.2))
                 {
                     app.Tap("btnOptOK");
