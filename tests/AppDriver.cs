@@ -264,6 +264,7 @@ namespace GWatch.Tests
     {
         public readonly System.Collections.Generic.List<string> Texts = new System.Collections.Generic.List<string>();
         readonly System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
+        Form seen;
 
         public MessageBoxCloser()
         {
@@ -273,6 +274,9 @@ namespace GWatch.Tests
                 foreach (Form f in new System.Collections.ArrayList(Application.OpenForms))
                 {
                     if (!f.GetType().Name.Contains("MessageBox")) continue;
+                    // Closed a tick after it is found, as a user would: closed at once, before Mono
+                    // has taken its activation, the form behind it is not activated again.
+                    if (f != seen) { seen = f; continue; }
                     FieldInfo text = f.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);
                     Texts.Add(text != null ? (string)text.GetValue(f) : f.Text);
                     f.Close();

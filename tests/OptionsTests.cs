@@ -234,7 +234,9 @@ namespace GWatch.Tests
         public void AssignedKeysStartStopSplitAndToggleTheBacklight()
         {
             using (AppDriver app = new AppDriver())
+            using (MessageBoxCloser messages = new MessageBoxCloser())
             {
+                File.Delete(AppDriver.SoundFile);  // so Options OK shows a message box
                 app.Menu(46);
                 OpenSubPage(app, 4);
                 app.Tap("lblHWStartA");
@@ -249,6 +251,7 @@ namespace GWatch.Tests
                 app.Key(Keys.Return);
                 app.Tap("chkHWBacklight");     // keep the backlight on after a key press
                 app.Tap("btnOptOK");
+                Assert.Contains("Can't find sound file", Assert.Single(messages.Texts));
                 Assert.Equal("Enter", Variables.ButtonStartStop);
                 Assert.Equal("Down", Variables.ButtonSplit);
                 Assert.Equal("Up", Variables.ButtonBacklight);
@@ -256,7 +259,10 @@ namespace GWatch.Tests
                 Assert.Equal("sStopWatch", app.SubPage);
 
                 StopWatch sw = (StopWatch)app.Form.StopwatchArrayList[0];
-                app.Key(Keys.Return);
+                // After the message box the form has the focus again, so Enter sent to the focused
+                // control reaches txtInput.
+                SendKeys.SendWait("{ENTER}");
+                AppDriver.Pump(50);
                 Assert.True(sw.Running);
                 app.Key(Keys.Down);
                 Assert.Single(sw.SplitTimes);

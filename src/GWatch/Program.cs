@@ -336,10 +336,6 @@ namespace GWatch
             // loading starts.
             Application.DoEvents();
 
-            // The main form stays disabled until the start page is built. It is re-enabled when
-            // the splash is closed below.
-            this.Enabled = false;
-
             StopWatch.HighPerformance = new HiPerfTimer();
             Functions.LoadOptions();
             // The zero check stops a second backlight power requirement from being registered, so
