@@ -144,11 +144,15 @@ int GPSGetPosition(void *hGPSDevice, void *pGPSPosition, int dwMaximumAge, int d
 		}
 		d->line[d->len] = '\0';
 		d->len = 0;
-		if (checked(d->line) && strncmp(d->line + 3, "GGA,", 4) == 0)
+		if (!checked(d->line))
+		{
+			continue;
+		}
+		if (strncmp(d->line + 3, "GGA,", 4) == 0)
 		{
 			strcpy(d->gga, d->line);
 		}
-		if (checked(d->line) && strncmp(d->line + 3, "GSA,", 4) == 0)
+		else if (strncmp(d->line + 3, "GSA,", 4) == 0)
 		{
 			strcpy(d->gsa, d->line);
 		}
