@@ -115,6 +115,8 @@ namespace GWatch.Tests
                 app.Tap(230, y);               // delete it
                 Assert.True(((StopWatch)app.Form.StopwatchArrayList[1]).Deleted);
                 Assert.Equal(2, app.Pages.CurrentSubpage.Movable.Count);
+                app.Tap("btnSWAddStart");
+                Assert.False(((StopWatch)app.Form.StopwatchArrayList[1]).Running);  // start all skips it
 
                 row = (AControl)app.Pages.CurrentSubpage.Movable[1];
                 app.Tap(30, row.Top + row.Height / 2);

@@ -195,7 +195,7 @@ namespace GWatch
             int i = 1;
             foreach (StopWatch sw in StopwatchArrayList)
             {
-                if (!sw.Running)
+                if (!sw.Running && !sw.Deleted)
                 {
                     if (sw.Started)
                     {
