@@ -1,4 +1,7 @@
+using System;
 using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
 using System.Windows.Forms;
 using ACtrls;
 using Xunit;
@@ -90,6 +93,46 @@ namespace GWatch.Tests
                 app.Tap(cmb);
                 Assert.Equal(1, cmb.SelectedIndex);
                 Assert.Equal("kilometers", (string)cmb.Items[cmb.SelectedIndex]);
+            }
+        }
+
+        /// <summary>Two square frames side by side at the given height, the first in a, the second in b.</summary>
+        static IImage Strip(int height, Color a, Color b)
+        {
+            using (Bitmap bmp = new Bitmap(2 * height, height))
+            using (Graphics g = Graphics.FromImage(bmp))
+            using (SolidBrush first = new SolidBrush(a))
+            using (MemoryStream m = new MemoryStream())
+            {
+                g.Clear(b);
+                g.FillRectangle(first, 0, 0, height, height);
+                bmp.Save(m, ImageFormat.Png);
+                IImage image;
+                new ImagingFactory().CreateImageFromBuffer(m.ToArray(), (uint)m.Length, BufferDisposalFlag.BufferDisposalFlagNone, out image);
+                return image;
+            }
+        }
+
+        [Theory]
+        [InlineData(30)] // images 1.5 times the button's height
+        [InlineData(10)] // images half its height
+        public void AnAnimatedButtonShowsOneWholeFrameAtATimeWhateverTheImageHeight(int height)
+        {
+            AButton b = new AButton { Rectangle = new Rectangle(0, 0, 20, 20), FrameTime = 0, FrameTime_p = 0 };
+            b.Image = Strip(height, Color.Red, Color.Blue);
+            b.Image_p = Strip(height, Color.Lime, Color.Yellow);
+            using (Bitmap wallpaper = new Bitmap(240, 320))
+            using (Bitmap screen = new Bitmap(240, 320))
+            using (Graphics g = Graphics.FromImage(screen))
+            {
+                b.Cache(wallpaper);
+                foreach (Color frame in new[] { Color.Red, Color.Blue, Color.Lime, Color.Yellow })
+                {
+                    b.Pressed = frame == Color.Lime || frame == Color.Yellow;
+                    b.Draw(g, IntPtr.Zero, 0);
+                    Assert.Equal(frame.ToArgb(), screen.GetPixel(b.Width / 4, b.Height / 2).ToArgb());
+                    Assert.Equal(frame.ToArgb(), screen.GetPixel(3 * b.Width / 4, b.Height / 2).ToArgb());
+                }
             }
         }
     }

@@ -96,7 +96,7 @@ namespace ACtrls {
                 
                 this.Ratio_p = (double)ii_p.Height / (double)this.Height;
                 
-                if(ii_p.Width > this.Width * this.Ratio && this.Animated == true) {
+                if(ii_p.Width > this.Width * this.Ratio_p && this.Animated == true) {
                     this.Frames_p = (int)(ii_p.Width / (this.Width * this.Ratio_p) + 0.5);
                     this.FrameWidth = (int)(this.Width * this.Ratio_p + 0.5);
                 }
@@ -135,7 +135,7 @@ namespace ACtrls {
                             // The wallpaper behind the control is copied into every frame slot, so
                             // transparent parts of each frame show the wallpaper. For example,
                             // FrameWidth 96 with ratio 2 gives slots 48 wide.
-                            g.DrawImage(Wallpaper, new Rectangle(i * this.FrameWidth / (int)(this.Ratio + 0.5), 0, this.FrameWidth / (int)(this.Ratio + 0.5), Height), Rectangle, GraphicsUnit.Pixel);
+                            g.DrawImage(Wallpaper, new Rectangle((int)(i * this.FrameWidth / this.Ratio + 0.5), 0, (int)(this.FrameWidth / this.Ratio + 0.5), Height), Rectangle, GraphicsUnit.Pixel);
                         }
                         IntPtr hdc = g.GetHdc();
                         Rectangle r = new Rectangle(0, 0, CachedBmp.Width, CachedBmp.Height);
@@ -150,7 +150,7 @@ namespace ACtrls {
                         CachedBmp_p = ABitmap.Bmp((int)(ii_p.Width / this.Ratio_p + 0.5), this.Height);
                         using(Graphics g = Graphics.FromImage(CachedBmp_p)) {
                             for(int i = 0; i < this.Frames_p; i++) {
-                                g.DrawImage(Wallpaper, new Rectangle(i * this.FrameWidth / (int)(this.Ratio_p + 0.5), 0, this.FrameWidth / (int)(this.Ratio_p + 0.5), Height), Rectangle, GraphicsUnit.Pixel);
+                                g.DrawImage(Wallpaper, new Rectangle((int)(i * this.FrameWidth / this.Ratio_p + 0.5), 0, (int)(this.FrameWidth / this.Ratio_p + 0.5), Height), Rectangle, GraphicsUnit.Pixel);
                             }
                             IntPtr hdc = g.GetHdc();
                             Rectangle r = new Rectangle(0, 0, CachedBmp_p.Width, CachedBmp_p.Height);
@@ -192,7 +192,7 @@ namespace ACtrls {
                 if(this.Animated == true) {
                     // Picks the current frame from the cached strip. The counter advances only
                     // after FrameTime ms have passed, and wraps at Frames.
-                    Rectangle r = new Rectangle(this.FramesCounter * this.FrameWidth / (int)this.Ratio, 0, this.FrameWidth / (int)this.Ratio, CachedBmp.Height);
+                    Rectangle r = new Rectangle((int)(this.FramesCounter * this.FrameWidth / this.Ratio + 0.5), 0, (int)(this.FrameWidth / this.Ratio + 0.5), CachedBmp.Height);
                     myBackBufferGraphics.DrawImage(CachedBmp, new Rectangle(Left, Top + MouseMoveTop, Width, Height), r, GraphicsUnit.Pixel);
                     
                     if(Environment.TickCount - this.LastTick >= this.FrameTime) {
@@ -210,7 +210,7 @@ namespace ACtrls {
             }
             else if(this.CachedBmp_p != null && this.Pressed == true) {
                 if(this.Animated == true) {
-                    Rectangle r = new Rectangle(this.FramesCounter_p * this.FrameWidth / (int)this.Ratio_p, 0, this.FrameWidth / (int)this.Ratio_p, CachedBmp_p.Height);
+                    Rectangle r = new Rectangle((int)(this.FramesCounter_p * this.FrameWidth / this.Ratio_p + 0.5), 0, (int)(this.FrameWidth / this.Ratio_p + 0.5), CachedBmp_p.Height);
                     myBackBufferGraphics.DrawImage(CachedBmp_p, new Rectangle(Left, Top + MouseMoveTop, Width, Height), r, GraphicsUnit.Pixel);
                     
                     if(Environment.TickCount - this.LastTick >= this.FrameTime_p) {
