@@ -144,6 +144,39 @@ namespace GWatch.Tests
             AppDriver.ClearFiles();
         }
 
+        [Fact]
+        public void ChoosingAnotherPairedDeviceRestartsTheBluetoothReceiverWithIt()
+        {
+            const string devices = @"Software\Microsoft\Bluetooth\Device";
+            try
+            {
+                foreach (string address in new[] { "00-0A-0B-0C-0D-01", "00-0A-0B-0C-0D-02" })
+                    using (Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(devices + "\\" + address))
+                        key.SetValue("name", "GPS " + address);
+                using (AppDriver app = new AppDriver())
+                {
+                    string[] chosen = new string[2];
+                    for (int device = 0; device < 2; device++)
+                    {
+                        app.Menu(46);
+                        while (app.SubPage != "subGPSOptions") app.Tap("btnOptRight");
+                        ACmbBox paired = app.Get<ACmbBox>("cmbBTDevices");
+                        if (device == 0) { app.Tap("chkGPS"); app.Select("cmbGPSOptions", 3); }
+                        else app.Tap(paired, paired.Width - 4);
+                        Assert.Equal(device, paired.SelectedIndex);
+                        app.Tap("btnOptOK");
+                        chosen[device] = Variables.gps.BTAddress;
+                    }
+                    Assert.NotEqual(chosen[0], chosen[1]);
+                    Assert.Equal(Variables.BTAddress, chosen[1]);
+                }
+            }
+            finally
+            {
+                Microsoft.Win32.Registry.LocalMachine.DeleteSubKeyTree(devices, false);
+            }
+        }
+
         [Theory]
         [InlineData(4, 100, "99.9", "100")]         // metres
         [InlineData(1, 1, "999.9", "1000")]         // kilometres

@@ -51,7 +51,11 @@ namespace GWatch.Tests
             AppDriver.ClearFiles();
         }
 
-        /// <summary>A session as the stopwatch writes it: started 2024-03-15 14:25:30, two positions 111 m apart.</summary>
+        /// <summary>
+        /// A session as the stopwatch writes it: started 2024-03-15 14:25:30, two positions 111 m
+        /// apart, stopped at 14:25:35, resumed at 14:25:45 and stopped after 7 s of running time;
+        /// then a position stored with a comma as a device culture writes it.
+        /// </summary>
         static string WriteSession(bool corrupt = false)
         {
             WriteEngine w = new WriteEngine();
@@ -61,7 +65,11 @@ namespace GWatch.Tests
             w.WriteData(0, "Pos", 50.101m, 8.6m, 113m, 12, "4500");
             w.WriteData(1, "Stop", 0, 0, 113m, 111, "5000");
             w.WriteData(1, "StopTime", 111m, 80m, 113m, 0, "20240315_142535");
+            w.WriteData(1, "Resume", 0, 0, 0, 0, "20240315_142545");
+            w.WriteData(1, "Stop", 0, 0, 113m, 111, "7000");
+            w.WriteData(1, "StopTime", 111m, 80m, 113m, 0, "20240315_142547");
             w.Close();
+            File.AppendAllText(w.FileName, Crypto.encrypt3des("0;Pos;50,102;8,6;113;12;17000;", Variables.KeySeed) + "\n");
             if (corrupt) File.AppendAllText(w.FileName, "not a record\n");
             return w.FileName;
         }
@@ -84,11 +92,11 @@ namespace GWatch.Tests
                 Assert.EndsWith(name + ".gpx", messages.Texts[0]);
                 XNamespace ns = "http://www.topografix.com/GPX/1/1";
                 XElement[] points = XDocument.Load(gpx).Descendants(ns + "trkpt").ToArray();
-                Assert.Equal(new[] { "50.1", "50.101" }, points.Select(p => (string)p.Attribute("lat")));
-                Assert.Equal(new[] { "8.6", "8.6" }, points.Select(p => (string)p.Attribute("lon")));
-                Assert.Equal(new[] { "112.5", "113" }, points.Select(p => (string)p.Element(ns + "ele")));
+                Assert.Equal(new[] { "50.1", "50.101", "50.102" }, points.Select(p => (string)p.Attribute("lat")));
+                Assert.Equal(new[] { "8.6", "8.6", "8.6" }, points.Select(p => (string)p.Attribute("lon")));
+                Assert.Equal(new[] { "112.5", "113", "113" }, points.Select(p => (string)p.Element(ns + "ele")));
                 DateTime start = new DateTime(2024, 3, 15, 14, 25, 30, DateTimeKind.Local);
-                Assert.Equal(new[] { start.AddMilliseconds(1250), start.AddMilliseconds(4500) }.Select(t => t.ToUniversalTime().ToString("yyyy-MM-dd'T'HH:mm:ss.fff'Z'")),
+                Assert.Equal(new[] { start.AddMilliseconds(1250), start.AddMilliseconds(4500), start.AddSeconds(17) }.Select(t => t.ToUniversalTime().ToString("yyyy-MM-dd'T'HH:mm:ss.fff'Z'")),
                     points.Select(p => (string)p.Element(ns + "time")));
 
                 app.Tap("btnCSV");
@@ -96,7 +104,10 @@ namespace GWatch.Tests
                 Assert.EndsWith(name + ".csv", messages.Texts[1]);
                 string[][] csv = File.ReadAllLines(Path.Combine(AppDriver.AppFolder, "exports", name + ".csv")).Select(l => l.Split(';')).ToArray();
                 Assert.Equal("Stopwatch ID;Action;Longitude;Latitude;Altitude;Speed;Distance;Timestamp;Milliseconds;", string.Join(";", csv[0]));
-                Assert.Equal(new[] { "Start", "Pos", "Split", "Pos", "Stop", "StopTime" }, csv.Skip(1).Select(r => r[1]));
+                Assert.Equal(new[] { "Start", "Pos", "Split", "Pos", "Stop", "StopTime", "Resume", "Stop", "StopTime", "Pos" }, csv.Skip(1).Select(r => r[1]));
+                // Each Stop row is stamped when its StopTime row is, the pause before the second included.
+                Assert.Equal(csv[6][7], csv[5][7]);
+                Assert.Equal(csv[9][7], csv[8][7]);
                 Assert.Equal(new[] { "0", "Pos", "8.6", "50.1", "112.5", "10.5", "" }, csv[2].Take(7));
                 Assert.Equal(new[] { "0", "Pos", "8.6", "50.101", "113", "12", "0.111" }, csv[4].Take(7));
                 Assert.Equal("4500", csv[4][8]);

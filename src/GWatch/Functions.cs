@@ -405,11 +405,11 @@ namespace GWatch
                 string el = "";
                 while ((el = sr.ReadLine()) != null)
                 {
-                    if (el.Length > 0)
+                    // A line without a key before an '=' is passed over.
+                    if (el.IndexOf('=') > 0)
                     {
                         langid = -1;
-                        // Splitting on '=' cuts off anything after a second '=' in the value, and
-                        // a line with no '=' has no item[1].
+                        // Splitting on '=' cuts off anything after a second '=' in the value.
                         string[] item = el.Split('=');
                         if (item[0] == "Creator")
                         {

@@ -327,6 +327,9 @@ namespace GWatch
             }
             else if (Variables.GPSDriver == 3)
             {
+                // Another paired device needs the running GPS restarted as well.
+                if (Variables.BTAddress != (string)BTAdresses[cmbBTDevices.SelectedIndex])
+                    GPSChanged = true;
                 Variables.BTAddress = (string)BTAdresses[cmbBTDevices.SelectedIndex];
                 Variables.BTName = (string)cmbBTDevices.Items[cmbBTDevices.SelectedIndex];
             }
@@ -445,7 +448,7 @@ namespace GWatch
 
                 if (myKey != null)
                 {
-                    myKey.CreateSubKey("gc");
+                    myKey.CreateSubKey("gc").Close();
                     myKey.Flush();
                     myKey.Close();
                 }

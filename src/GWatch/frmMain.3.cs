@@ -153,10 +153,9 @@ namespace GWatch
 
                                 if (place != null)
                                 {
-                                    // Latitude and longitude are written exactly as stored, with
-                                    // no separator conversion, so the GPX coordinates are only
-                                    // valid when the stored text already uses a point.
-                                    place.WriteLine(@"      <trkpt lat=""" + values[1 + index] + @""" lon=""" + values[2 + index] + @""">");
+                                    // Latitude and longitude are written as stored, with a comma
+                                    // separator turned into a point as the CSV export reads them.
+                                    place.WriteLine(@"      <trkpt lat=""" + values[1 + index].Replace(",", ".") + @""" lon=""" + values[2 + index].Replace(",", ".") + @""">");
                                     place.WriteLine(@"        <ele>" + values[3 + index] + @"</ele>");
                                     // The time is built field by field with fixed widths to get an
                                     // ISO 8601 stamp with a trailing Z, e.g.
@@ -345,7 +344,8 @@ namespace GWatch
                                                                      Convert.ToInt32(values[5 + index].Remove(11, 4).Remove(0, 9)),
                                                                      Convert.ToInt32(values[5 + index].Remove(13, 2).Remove(0, 11)),
                                                                      Convert.ToInt32(values[5 + index].Remove(0, 13)));
-                            suminterval += dt.Millisecond - timestart.Millisecond;
+                            // The pause runs from the last StopTime stamp to this Resume.
+                            suminterval += (int)(dt - timestop).TotalMilliseconds;
                             values[5 + index] = dt.ToShortDateString() + " " + dt.ToLongTimeString();
                         }
                         else if (values[index] == "Reset")
@@ -363,9 +363,10 @@ namespace GWatch
                         {
                             // Any other action, including Pos, stores milliseconds since Start;
                             // the raw value is kept in its own column and the timestamp is shown
-                            // as Start plus that offset plus the Resume interval.
+                            // as Start plus that offset. Only Stop stores the running time with
+                            // the pauses left out, so the pauses so far are added back to it.
                             System.DateTime dt = timestart;
-                            dt = dt.AddMilliseconds(Convert.ToDouble(values[5 + index]) + suminterval);
+                            dt = dt.AddMilliseconds(Convert.ToDouble(values[5 + index]) + (values[index] == "Stop" ? suminterval : 0));
                             insertmillis = values[5 + index];
                             values[5 + index] = dt.ToShortDateString() + " " + dt.ToLongTimeString();
                         }

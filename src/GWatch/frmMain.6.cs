@@ -65,23 +65,22 @@ namespace GWatch
             else
             {
                 // A negative offset only needs correcting when the end of the list sits above the
-                // bottom of MovableRect. If the list is shorter than the visible area, it is
-                // pulled down until its end touches that bottom edge, or until the offset reaches
-                // the clamp.
+                // bottom of MovableRect. It is pulled down until its end touches that bottom edge,
+                // or, for a list shorter than the visible area, until the offset is back at 0.
                 if (AForm.MouseMoveTop + s.GetNextMovableY() < s.MovableRect.Top + s.MovableRect.Height)
                 {
                     bool st = false;
                     while (!st)
                     {
                         int ti = AForm.MouseMoveTop + AScale.Scale(5);
-                        if (ti + s.GetNextMovableY() > s.MovableRect.Top + s.MovableRect.Height)
+                        if (ti + s.GetNextMovableY() > s.MovableRect.Top + s.MovableRect.Height || ti > 0)
                         {
                             // Clamp the last step so the list end lands exactly on the bottom of
-                            // MovableRect rather than past it.
-                            ti = s.MovableRect.Top + s.MovableRect.Height - s.GetNextMovableY();
+                            // MovableRect rather than past it, and a short list's top on 0.
+                            ti = Math.Min(0, s.MovableRect.Top + s.MovableRect.Height - s.GetNextMovableY());
                         }
                         AForm.MouseMoveTop = ti;
-                        if (AForm.MouseMoveTop >= s.MovableRect.Top + s.MovableRect.Height - s.GetNextMovableY())
+                        if (AForm.MouseMoveTop >= Math.Min(0, s.MovableRect.Top + s.MovableRect.Height - s.GetNextMovableY()))
                         {
                             st = true;
                         }
@@ -474,7 +473,7 @@ namespace GWatch
                                     }
                                     else if ((rL.Top + rL.Height) > (sb.MovableRect.Top + sb.MovableRect.Height))
                                     {
-                                        rL.Height = rL.Top + rL.Height - (sb.MovableRect.Top + sb.MovableRect.Height);
+                                        rL.Height = sb.MovableRect.Top + sb.MovableRect.Height - rL.Top;
                                     }
                                     this.Invalidate(rL);
                                 }

@@ -37,7 +37,7 @@ namespace GWatch
             if (aDir != ACtrls.AFadeDirection.Blend)
             {
                 FadeOutImage =ABmp.ABitmap.Bmp(PaintRect.Width, PaintRect.Height);
-                Graphics GrpOut = Graphics.FromImage(FadeOutImage);
+                using (Graphics GrpOut = Graphics.FromImage(FadeOutImage))
                 {
                     ACtrls.ASubPage tmpSPage = frmM.CurrentSubpage;
                     DoOnPaint(GrpOut, PaintRect, tmpSPage);
@@ -50,12 +50,14 @@ namespace GWatch
             ACtrls.AForm.MouseMoveTop = 0;
             if (NSPage.CachedBmp != null && NSPage.CachedBmp.Size == PaintRect.Size)
             {
+                FadeInImage.Dispose();
                 FadeInImage = ABmp.ABitmap.Bmp(NSPage.CachedBmp);
             }
             else
             {
                 Graphics GrpIn = Graphics.FromImage(FadeInImage);
                 DoOnPaint(GrpIn, PaintRect, NSPage);
+                GrpIn.Dispose();
             }
         }
         private void frmMain_Closing(object sender, System.ComponentModel.CancelEventArgs e)

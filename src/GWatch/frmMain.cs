@@ -530,7 +530,7 @@ namespace GWatch
                 string shortName = filename.Replace(Functions.StartupPath + "\\lang\\", "").TrimStart('/');
 
                 string[] nameParts = shortName.Split('.');
-                if (nameParts[1] == "txt")
+                if (nameParts.Length > 1 && nameParts[1] == "txt")
                 {
                     // The files are read with the system default code page, not UTF-8, so
                     // translations must be saved in that encoding.
@@ -538,10 +538,11 @@ namespace GWatch
                     string line = "";
                     while ((line = reader.ReadLine()) != null)
                     {
-                        if (line.Length > 0)
+                        if (line.IndexOf('=') > 0)
                         {
-                            // Each non-empty line is key=value. Only the text between the first
-                            // and second '=' is taken, so a value that contains '=' is cut short.
+                            // Each line with a key before an '=' is key=value; others are passed over.
+                            // Only the text between the first and second '=' is taken, so a value
+                            // that contains '=' is cut short.
                             string[] keyValue = line.Split('=');
                             if (keyValue[0] == "Creator")
                                 Credits = keyValue[1].Replace("\\r\\n", "\n").Replace("\\n", "\n");
