@@ -128,9 +128,16 @@ namespace GWatch.Tests
         /// <summary>Taps another form of the app, such as the file picker.</summary>
         public static void TapOn(Form form, int x, int y)
         {
-            Raise(form, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, x, y, 0));
+            DragOn(form, x, y, y);
+        }
+
+        /// <summary>Presses another form of the app at (x, fromY), moves to toY and lifts there.</summary>
+        public static void DragOn(Form form, int x, int fromY, int toY)
+        {
+            Raise(form, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, x, fromY, 0));
             Pump(20);
-            Raise(form, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, x, y, 0));
+            if (toY != fromY) Raise(form, "OnMouseMove", new MouseEventArgs(MouseButtons.Left, 1, x, toY, 0));
+            Raise(form, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, x, toY, 0));
             Pump(100);
         }
 

@@ -127,6 +127,8 @@ namespace GWatch.Tests
             Directory.CreateDirectory(Path.Combine(root, "alarms"));
             File.WriteAllText(Path.Combine(root, "notes.txt"), "");
             File.WriteAllText(Path.Combine(root, "a.mp3"), "");
+            File.WriteAllText(Path.Combine(root, "B.MP3"), "");
+            for (int i = 1; i < 5; i++) File.WriteAllText(Path.Combine(root, "c" + i + ".wav"), "");
             File.WriteAllText(Path.Combine(root, "alarms", "bell.wav"), "");
             try
             {
@@ -137,12 +139,20 @@ namespace GWatch.Tests
                     app.Tap("lblCTSoundfile");
                     frmOpen picker = null;
                     AppDriver.WaitUntil(() => (picker = FindPicker()) != null && Items(picker).Length > 0);
-                    Assert.Equal(new[] { "..", "alarms", "a.mp3" }, Items(picker));
+                    Assert.Equal(new[] { "..", "alarms", "a.mp3", "B.MP3", "c1.wav", "c2.wav", "c3.wav", "c4.wav" }, Items(picker));
+                    // Dragged up past its end, the list eases back until its end meets the view's bottom.
+                    AppDriver.DragOn(picker, 120, 200, 100);
+                    Assert.True(((System.Threading.Thread)typeof(frmOpen).GetField("RestoreMovable", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(picker)).Join(3000));
+                    ASubPage list = PickerPages(picker).CurrentSubpage;
+                    Assert.Equal(list.MovableRect.Bottom, list.GetNextMovableY() + AForm.MouseMoveTop);
                     TapItem(picker, "alarms");
                     Assert.Equal(new[] { "..", "bell.wav" }, Items(picker));
                     TapItem(picker, "..");
                     TapItem(picker, "alarms");
                     TapItem(picker, "bell.wav");
+                    TapItem(picker, "..");
+                    TapItem(picker, "alarms");
+                    Assert.True(Ticked(picker, "bell.wav"));
                     AppDriver.TapOn(picker, 180, 300);
                     AppDriver.WaitUntil(() => picker.IsDisposed || !picker.Visible);
                     string chosen = app.Get<ALabel>("lblCTSoundfile").Text;
@@ -153,8 +163,10 @@ namespace GWatch.Tests
                     app.Tap("lblCTSoundfile");
                     AppDriver.WaitUntil(() => (picker = FindPicker()) != null && Items(picker).Length > 0);
                     TapItem(picker, "..");
+                    // A second tap takes the tick off again, so OK keeps the earlier file.
                     TapItem(picker, "a.mp3");
-                    AppDriver.TapOn(picker, 60, 300);
+                    TapItem(picker, "a.mp3");
+                    AppDriver.TapOn(picker, 180, 300);
                     AppDriver.WaitUntil(() => picker.IsDisposed || !picker.Visible);
                     Assert.Equal(chosen, app.Get<ALabel>("lblCTSoundfile").Text);
                 }
@@ -185,6 +197,14 @@ namespace GWatch.Tests
             return (string[])names.ToArray(typeof(string));
         }
 
+        static bool Ticked(frmOpen picker, string name)
+        {
+            foreach (AControl c in PickerPages(picker).CurrentSubpage.Movable)
+                if ((string)c.GetType().GetField("Text").GetValue(c) == name)
+                    return (bool)c.GetType().GetField("Checked").GetValue(c);
+            throw new Exception("no item " + name);
+        }
+
         static void TapItem(frmOpen picker, string name)
         {
             foreach (AControl c in PickerPages(picker).CurrentSubpage.Movable)
@@ -200,7 +220,10 @@ namespace GWatch.Tests
         public void ASecondLanguageIsListedWithItsTranslatorAndSwitchesTheTexts()
         {
             string file = Path.Combine(AppDriver.AppFolder, "lang", "testlang.txt");
-            File.WriteAllLines(file, new[] { "Creator=A. Tester", "LanguageLocalName=Testish", "43=Stoppuhr", "48=Los" });
+            // Lines without a key before an '=', and a file with no extension, are passed over.
+            File.WriteAllLines(file, new[] { "Creator=A. Tester", "LanguageLocalName=Testish", "43=Stoppuhr", "48=Los", "Creator", "=Los", "50" });
+            string readme = Path.Combine(AppDriver.AppFolder, "lang", "README");
+            File.WriteAllText(readme, "Creator\n");
             try
             {
                 using (AppDriver app = new AppDriver())
@@ -226,6 +249,7 @@ namespace GWatch.Tests
             finally
             {
                 File.Delete(file);
+                File.Delete(readme);
                 Functions.LoadLanguage("english");
             }
         }

@@ -35,15 +35,15 @@ namespace GWatch {
                 IntPtr hdc = g.GetHdc();
                 // This rectangle uses RECT edges: the icon is 55 scaled units square, inset by 4.
                 Rectangle iconr = new Rectangle(ACtrls.AScale.Scale(4), ACtrls.AScale.Scale(4), ACtrls.AScale.Scale(4) + ACtrls.AScale.Scale(55), ACtrls.AScale.Scale(4) + ACtrls.AScale.Scale(55));
-                // Text starts 4 units right of the icon and runs to the right edge of the screen
-                // working area.
-                Rectangle r = new Rectangle(iconr.Left + iconr.Width + ACtrls.AScale.Scale(4), 0, System.Windows.Forms.Screen.PrimaryScreen.WorkingArea.Width - (iconr.Left + iconr.Width + ACtrls.AScale.Scale(4)), Rectangle.Height);
+                // Text starts 4 units right of the icon's right edge and runs to the right edge of
+                // the screen working area.
+                Rectangle r = new Rectangle(iconr.Width + ACtrls.AScale.Scale(4), 0, System.Windows.Forms.Screen.PrimaryScreen.WorkingArea.Width - (iconr.Width + ACtrls.AScale.Scale(4)), Rectangle.Height);
                 Icon.Draw(hdc, ref iconr, null);
+                g.ReleaseHdc(hdc);
                 StringFormat sf = new StringFormat();
                 sf.Alignment = StringAlignment.Near;
                 sf.LineAlignment = StringAlignment.Center;
                 g.DrawString(Text, this.fnt, this.col, r, sf);
-                g.ReleaseHdc(hdc);
             }
             using(Graphics g = Graphics.FromImage(CachedPressed)) {
                 g.DrawImage(Wallpaper, new Rectangle(0, 0, Rectangle.Width, Rectangle.Height), Rectangle, GraphicsUnit.Pixel);
@@ -51,14 +51,14 @@ namespace GWatch {
                 // The pressed background starts 4 units down, leaving the top strip as wallpaper.
                 Rectangle backr = new Rectangle(0, ACtrls.AScale.Scale(4), Rectangle.Width, Rectangle.Height - ACtrls.AScale.Scale(4));
                 Rectangle iconr = new Rectangle(ACtrls.AScale.Scale(4), ACtrls.AScale.Scale(4), ACtrls.AScale.Scale(4) + ACtrls.AScale.Scale(55), ACtrls.AScale.Scale(4) + ACtrls.AScale.Scale(55));
-                Rectangle r = new Rectangle(iconr.Left + iconr.Width + ACtrls.AScale.Scale(4), 0, System.Windows.Forms.Screen.PrimaryScreen.WorkingArea.Width - (iconr.Left + iconr.Width + ACtrls.AScale.Scale(4)), Rectangle.Height);
+                Rectangle r = new Rectangle(iconr.Width + ACtrls.AScale.Scale(4), 0, System.Windows.Forms.Screen.PrimaryScreen.WorkingArea.Width - (iconr.Width + ACtrls.AScale.Scale(4)), Rectangle.Height);
                 Background.Draw(hdc, ref backr, null);
                 Icon.Draw(hdc, ref iconr, null);
+                g.ReleaseHdc(hdc);
                 StringFormat sf = new StringFormat();
                 sf.Alignment = StringAlignment.Near;
                 sf.LineAlignment = StringAlignment.Center;
                 g.DrawString(Text, this.fnt, this.col, r, sf);
-                g.ReleaseHdc(hdc);
             }
         }
         
@@ -74,10 +74,10 @@ namespace GWatch {
                 myBackBufferGraphics.DrawImage(CachedNormal, new Rectangle(this.Rectangle.Left, this.Rectangle.Top + MouseMoveTop, this.Rectangle.Width, this.Rectangle.Height), new Rectangle(0, 0, this.Rectangle.Width, this.Rectangle.Height), GraphicsUnit.Pixel);
             }
             else {
-                // The live path builds RECT edges offset by the scroll position.
-                Rectangle backr = new Rectangle(this.Rectangle.Left, this.Rectangle.Top + MouseMoveTop + ACtrls.AScale.Scale(4), this.Rectangle.Left + this.Rectangle.Width, this.Rectangle.Top + this.Rectangle.Height - ACtrls.AScale.Scale(4));
-                Rectangle iconr = new Rectangle(ACtrls.AScale.Scale(4), this.Rectangle.Top + ACtrls.AScale.Scale(4) + MouseMoveTop, ACtrls.AScale.Scale(4) + ACtrls.AScale.Scale(55), this.Rectangle.Top + ACtrls.AScale.Scale(4) + ACtrls.AScale.Scale(55));
-                Rectangle r = new Rectangle(iconr.Left + iconr.Width + ACtrls.AScale.Scale(4), this.Rectangle.Top + MouseMoveTop, System.Windows.Forms.Screen.PrimaryScreen.WorkingArea.Width - (iconr.Left + iconr.Width + ACtrls.AScale.Scale(4)), this.Rectangle.Height);
+                // The live path builds RECT edges, top and bottom offset by the scroll position.
+                Rectangle backr = new Rectangle(this.Rectangle.Left, this.Rectangle.Top + MouseMoveTop + ACtrls.AScale.Scale(4), this.Rectangle.Left + this.Rectangle.Width, this.Rectangle.Top + this.Rectangle.Height - ACtrls.AScale.Scale(4) + MouseMoveTop);
+                Rectangle iconr = new Rectangle(ACtrls.AScale.Scale(4), this.Rectangle.Top + ACtrls.AScale.Scale(4) + MouseMoveTop, ACtrls.AScale.Scale(4) + ACtrls.AScale.Scale(55), this.Rectangle.Top + ACtrls.AScale.Scale(4) + ACtrls.AScale.Scale(55) + MouseMoveTop);
+                Rectangle r = new Rectangle(iconr.Width + ACtrls.AScale.Scale(4), this.Rectangle.Top + MouseMoveTop, System.Windows.Forms.Screen.PrimaryScreen.WorkingArea.Width - (iconr.Width + ACtrls.AScale.Scale(4)), this.Rectangle.Height);
                 if(this.Pressed == true) {
                     if(this.Background != null && this.Icon != null) {
                         this.Background.Draw(hdc, ref backr, null);

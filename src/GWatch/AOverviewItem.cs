@@ -76,7 +76,8 @@ namespace GWatch {
             sF.Alignment = StringAlignment.Center;
             // "Lg" has both an ascender and a descender, so the measured height fits any label
             // line.
-            int ch = ACtrlsFunctions.GetTextHeight(Owner.CreateGraphics(), "Lg", Font, Width / 4);
+            int ch;
+            using (Graphics og = Owner.CreateGraphics()) ch = ACtrlsFunctions.GetTextHeight(og, "Lg", Font, Width / 4);
             // Labels are fitted into the cell minus 4 scaled units of margin, so long translations
             // shrink instead of overflowing.
             Size s = new Size(Width / 4 - ACtrls.AScale.Scale(4), ch);
@@ -175,7 +176,8 @@ namespace GWatch {
                         LNsf.LineAlignment = StringAlignment.Center;
                         LNsf.Alignment = StringAlignment.Center;
 
-                        int ch = ACtrlsFunctions.GetTextHeight(Owner.CreateGraphics(), "Lg", Font, Width / 4);
+                        int ch;
+                        using (Graphics og = Owner.CreateGraphics()) ch = ACtrlsFunctions.GetTextHeight(og, "Lg", Font, Width / 4);
                         Size MaxSize = new Size(this.Width / 4 - AScale.Scale(4), ch);
 
                         AOverviewItem.Delete.Draw(hdc, ref buttonm, null);

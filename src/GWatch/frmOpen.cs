@@ -155,12 +155,12 @@ namespace GWatch {
 				foreach (String file in files) {
 					bool show = false;
 					// "*" as the first type turns off filtering; otherwise the file is shown when
-					// its path ends with any listed suffix, compared case-sensitively.
+					// its path ends with any listed suffix, in any letter case.
 					if (this.FileTypes[0] == "*")
 						show = true;
 					else {
 						for (int i = 0; i<this.FileTypes.Length; i++) {
-							if (file.EndsWith(this.FileTypes[i])) {
+							if (file.ToLower().EndsWith(this.FileTypes[i].ToLower())) {
 								show = true; 
 								break;
 							}
@@ -175,14 +175,16 @@ namespace GWatch {
 						// Uses the file's own icon when it has one and falls back to the generic
 						// file image.
 						System.Drawing.Icon icn = ExtractIconFromExe(file,true);
-						if (icn != null)
+						if (icn != null) {
 							ao.TransformIcon(icn);
-						else
+							icn.Dispose();
+						} else
 							ao.TransformIcon(imgFiles);
 						// Restores the tick for files picked earlier, so a selection survives
-						// leaving a folder and coming back to it.
+						// leaving a folder and coming back to it. The key is built as the tick
+						// builds it, since Mono joins the listed path with a '/'.
 						foreach (String s1 in Checked) {
-							if (s1 == file)
+							if (s1 == (CurDir == "\\" ? "" : CurDir) + "\\" + ao.Text)
 								ao.Checked = true;
 						}
 						s.Movable.Add(ao);
@@ -201,12 +203,14 @@ namespace GWatch {
 		}
 
 		/// <summary>
-		/// Toggles one file in the selection. In single mode every other tick is cleared first, so
-		/// at most one path stays in Checked.
+		/// Toggles one file in the selection. In single mode every other tick is cleared first when
+		/// a file is ticked, so at most one path stays in Checked.
 		/// </summary>
 		private void aoFile_MouseUp(object sender,MouseEventArgs e,bool Movable) {
 			AOpenItem ao = (AOpenItem)sender;
-			if (!Multi) {
+			// The root is "\\", an empty prefix here as in ao_MouseUp.
+			string CurDir = this.CurrentDir == "\\" ? "" : this.CurrentDir;
+			if (!Multi && !ao.Checked) {
 				this.Checked.Clear();
 				foreach (AOpenItem it in this.frmM.CurrentSubpage.Movable) {
 					it.Checked = false;
@@ -215,10 +219,10 @@ namespace GWatch {
 			if (ao.Checked) {
 				// The stored key is the full path, built from the current folder and the item
 				// text, the same way it is built when the file is added.
-				this.Checked.Remove(this.CurrentDir + "\\" + ao.Text);
+				this.Checked.Remove(CurDir + "\\" + ao.Text);
 				ao.Checked = false;
 			} else {
-				this.Checked.Add(this.CurrentDir + "\\" + ao.Text);
+				this.Checked.Add(CurDir + "\\" + ao.Text);
 				ao.Checked = true;
 			}
 		}

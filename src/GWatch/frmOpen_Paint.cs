@@ -68,14 +68,14 @@ namespace GWatch {
 			} else {
 				// Only animates when the end of the list sits above the bottom of the view,
 				// leaving empty space underneath.
-				if (myS.MovableRect.Top+myS.GetNextMovableY()+AForm.MouseMoveTop<myS.MovableRect.Top+myS.MovableRect.Height) {
+				if (myS.GetNextMovableY()+AForm.MouseMoveTop<myS.MovableRect.Top+myS.MovableRect.Height) {
 					bool f = false;
 					while (!f) {
 						int movI = AForm.MouseMoveTop + AScale.Scale(5);
-						if (movI+myS.GetNextMovableY()+myS.MovableRect.Top>myS.MovableRect.Top+myS.MovableRect.Height)
-							movI = myS.MovableRect.Height - myS.GetNextMovableY();
+						if (movI+myS.GetNextMovableY()>myS.MovableRect.Top+myS.MovableRect.Height)
+							movI = myS.MovableRect.Top + myS.MovableRect.Height - myS.GetNextMovableY();
 						AForm.MouseMoveTop = movI;
-						if (myS.MovableRect.Top+myS.GetNextMovableY()+AForm.MouseMoveTop>=myS.MovableRect.Top+myS.MovableRect.Height)
+						if (myS.GetNextMovableY()+AForm.MouseMoveTop>=myS.MovableRect.Top+myS.MovableRect.Height)
 							f = true;
 						Thread.Sleep(Variables.RefreshRate);
 					}
@@ -130,7 +130,7 @@ namespace GWatch {
 					}
 				}
 				// Dragging is only allowed when the list is taller than the view.
-				if (TopMostBottom > myS.MovableRect.Height + myS.MovableRect.Top) {
+				if (TopMostBottom > myS.MovableRect.Height) {
 					this.IsInMovablePoint = new Point(e.X, e.Y - AForm.MouseMoveTop);
 					IsInMovable = true;
 				}
@@ -467,6 +467,7 @@ namespace GWatch {
 			APage myPage = (APage)frmM.Pages[frmM.CurPage];
 			ASubPage myS = (ASubPage)myPage.SubPages[myPage.CurSPage];
 			DoOnPaint(FadeOutGraphics, PaintRect, myS);
+			FadeOutGraphics.Dispose();
 			// The page is switched after the outgoing snapshot is taken and before the incoming
 			// one is drawn.
 			frmM.CurPage = this.PageAfterFade;
@@ -477,11 +478,13 @@ namespace GWatch {
 			// Reuses the page's cached bitmap when its size matches, instead of painting the page
 			// again.
 			if (myS.CachedBmp != null && myS.CachedBmp.Size == PaintRect.Size) {
+				FadeInImage.Dispose();
 				FadeInImage = ABmp.ABitmap.Bmp(myS.CachedBmp);
 				return;
 			} else {
 				Graphics FadeInGraphics = Graphics.FromImage(FadeInImage);
 				DoOnPaint(FadeInGraphics, PaintRect, myS);
+				FadeInGraphics.Dispose();
 			}
 		}
 

@@ -41,9 +41,10 @@ namespace Microsoft.WindowsMobile.SharedSource.Bluetooth
         /// </summary>
         public NetworkStream Connect(Guid serviceGuid)
         {
+            Socket socket = null;
             try
             {
-                Socket socket = new Socket(
+                socket = new Socket(
                     (AddressFamily)32,
                     SocketType.Stream,
                     ProtocolType.Ggp);
@@ -56,6 +57,11 @@ namespace Microsoft.WindowsMobile.SharedSource.Bluetooth
             }
             catch
             {
+                // A socket that could not connect is closed before giving up.
+                if (socket != null)
+                {
+                    socket.Close();
+                }
                 return null;
             }
         }
