@@ -140,11 +140,6 @@ namespace GWatch.Tests
                     frmOpen picker = null;
                     AppDriver.WaitUntil(() => (picker = FindPicker()) != null && Items(picker).Length > 0);
                     Assert.Equal(new[] { "..", "alarms", "a.mp3", "B.MP3", "c1.wav", "c2.wav", "c3.wav", "c4.wav" }, Items(picker));
-                    // Dragged up past its end, the list eases back until its end meets the view's bottom.
-                    AppDriver.DragOn(picker, 120, 200, 100);
-                    Assert.True(((System.Threading.Thread)typeof(frmOpen).GetField("RestoreMovable", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(picker)).Join(3000));
-                    ASubPage list = PickerPages(picker).CurrentSubpage;
-                    Assert.Equal(list.MovableRect.Bottom, list.GetNextMovableY() + AForm.MouseMoveTop);
                     TapItem(picker, "alarms");
                     Assert.Equal(new[] { "..", "bell.wav" }, Items(picker));
                     TapItem(picker, "..");
@@ -163,12 +158,18 @@ namespace GWatch.Tests
                     app.Tap("lblCTSoundfile");
                     AppDriver.WaitUntil(() => (picker = FindPicker()) != null && Items(picker).Length > 0);
                     TapItem(picker, "..");
+                    // Dragged up past its end, the list eases back until its end meets the view's bottom.
+                    AppDriver.DragOn(picker, 120, 200, 100);
+                    Assert.True(((System.Threading.Thread)typeof(frmOpen).GetField("RestoreMovable", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(picker)).Join(3000));
+                    ASubPage list = PickerPages(picker).CurrentSubpage;
+                    Assert.Equal(list.MovableRect.Bottom, list.GetNextMovableY() + AForm.MouseMoveTop);
                     // A second tap takes the tick off again, so OK keeps the earlier file.
                     TapItem(picker, "a.mp3");
                     TapItem(picker, "a.mp3");
                     AppDriver.TapOn(picker, 180, 300);
                     AppDriver.WaitUntil(() => picker.IsDisposed || !picker.Visible);
                     Assert.Equal(chosen, app.Get<ALabel>("lblCTSoundfile").Text);
+                    Assert.Equal(0, AForm.MouseMoveTop);   // the options page is shown unscrolled again
                 }
             }
             finally

@@ -299,6 +299,8 @@ namespace GWatch {
 			}
 			tmrInvalidate.Enabled = false;
 			tmrStart.Enabled = false;
+			// The scroll offset is shared with the main window, whose page is shown unscrolled again.
+			ACtrls.AForm.MouseMoveTop = 0;
 			if (imgList!=null) {
 				for(int f=0;f<imgList.Images.Count;f++) {
 					imgList.Images[f].Dispose();
