@@ -198,23 +198,23 @@ namespace GWatch.Tests
             return (string[])names.ToArray(typeof(string));
         }
 
-        static bool Ticked(frmOpen picker, string name)
+        static AControl Item(frmOpen picker, string name)
         {
             foreach (AControl c in PickerPages(picker).CurrentSubpage.Movable)
-                if ((string)c.GetType().GetField("Text").GetValue(c) == name)
-                    return (bool)c.GetType().GetField("Checked").GetValue(c);
+                if ((string)c.GetType().GetField("Text").GetValue(c) == name) return c;
             throw new Exception("no item " + name);
+        }
+
+        static bool Ticked(frmOpen picker, string name)
+        {
+            AControl c = Item(picker, name);
+            return (bool)c.GetType().GetField("Checked").GetValue(c);
         }
 
         static void TapItem(frmOpen picker, string name)
         {
-            foreach (AControl c in PickerPages(picker).CurrentSubpage.Movable)
-                if ((string)c.GetType().GetField("Text").GetValue(c) == name)
-                {
-                    AppDriver.TapOn(picker, c.Left + 40, c.Top + AForm.MouseMoveTop + c.Height / 2);
-                    return;
-                }
-            throw new Exception("no item " + name);
+            AControl c = Item(picker, name);
+            AppDriver.TapOn(picker, c.Left + 40, c.Top + AForm.MouseMoveTop + c.Height / 2);
         }
 
         [Fact]
