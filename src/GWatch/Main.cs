@@ -16,7 +16,7 @@ namespace GWatch
         static void Main()
         {
             //prevent device to sleep
-            Functions.PowerPolicyNotify(3, true);
+            Functions.PowerPolicyNotify(Functions.PPN_UNATTENDEDMODE, true);
 
             //start app
             Application.Run(new frmMain());
@@ -32,7 +32,7 @@ namespace GWatch
             }
 
             //allow device to sleep
-            Functions.PowerPolicyNotify(3, false);
+            Functions.PowerPolicyNotify(Functions.PPN_UNATTENDEDMODE, false);
         }
     }
 

@@ -341,7 +341,7 @@ namespace GWatch
             // The zero check stops a second backlight power requirement from being registered, so
             // only one handle is ever held in PtrAlwaysOne. "BKL1:" is held at D0 (full power) for
             // as long as that handle is kept.
-            if (Variables.AlwaysOn && PtrAlwaysOne == IntPtr.Zero) { PtrAlwaysOne = Functions.SetPowerRequirement("BKL1:", Functions.CEDevicePowerState.D0, 1, IntPtr.Zero, 0); }
+            if (Variables.AlwaysOn && PtrAlwaysOne == IntPtr.Zero) { PtrAlwaysOne = Functions.SetPowerRequirement("BKL1:", Functions.CEDevicePowerState.D0, Functions.POWER_NAME, IntPtr.Zero, 0); }
 
             // A missing sound file is reported but is not fatal. The player is simply left without
             // that song.
@@ -453,27 +453,27 @@ namespace GWatch
                 // buttons.
                 hwb[1] = new Microsoft.WindowsCE.Forms.HardwareButton();
                 hwb[1].AssociatedControl = this;
-                hwb[1].HardwareKey = (Microsoft.WindowsCE.Forms.HardwareKeys) 193;
+                hwb[1].HardwareKey = Microsoft.WindowsCE.Forms.HardwareKeys.ApplicationKey1;
 
                 hwb[2] = new Microsoft.WindowsCE.Forms.HardwareButton();
                 hwb[2].AssociatedControl = this;
-                hwb[2].HardwareKey = (Microsoft.WindowsCE.Forms.HardwareKeys) 194;
+                hwb[2].HardwareKey = Microsoft.WindowsCE.Forms.HardwareKeys.ApplicationKey2;
 
                 hwb[3] = new Microsoft.WindowsCE.Forms.HardwareButton();
                 hwb[3].AssociatedControl = this;
-                hwb[3].HardwareKey = (Microsoft.WindowsCE.Forms.HardwareKeys) 195;
+                hwb[3].HardwareKey = Microsoft.WindowsCE.Forms.HardwareKeys.ApplicationKey3;
 
                 hwb[4] = new Microsoft.WindowsCE.Forms.HardwareButton();
                 hwb[4].AssociatedControl = this;
-                hwb[4].HardwareKey = (Microsoft.WindowsCE.Forms.HardwareKeys) 196;
+                hwb[4].HardwareKey = Microsoft.WindowsCE.Forms.HardwareKeys.ApplicationKey4;
 
                 hwb[5] = new Microsoft.WindowsCE.Forms.HardwareButton();
                 hwb[5].AssociatedControl = this;
-                hwb[5].HardwareKey = (Microsoft.WindowsCE.Forms.HardwareKeys) 197;
+                hwb[5].HardwareKey = Microsoft.WindowsCE.Forms.HardwareKeys.ApplicationKey5;
 
                 hwb[6] = new Microsoft.WindowsCE.Forms.HardwareButton();
                 hwb[6].AssociatedControl = this;
-                hwb[6].HardwareKey = (Microsoft.WindowsCE.Forms.HardwareKeys) 198;
+                hwb[6].HardwareKey = Microsoft.WindowsCE.Forms.HardwareKeys.ApplicationKey6;
             }
             catch
             {

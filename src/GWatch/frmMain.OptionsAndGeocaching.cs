@@ -266,7 +266,7 @@ namespace GWatch
             // repeated OKs neither stack nor double-release it.
             if (Variables.AlwaysOn == true && PtrAlwaysOne == IntPtr.Zero)
             {
-                PtrAlwaysOne = Functions.SetPowerRequirement("BKL1:", Functions.CEDevicePowerState.D0, 1, IntPtr.Zero, 0);
+                PtrAlwaysOne = Functions.SetPowerRequirement("BKL1:", Functions.CEDevicePowerState.D0, Functions.POWER_NAME, IntPtr.Zero, 0);
             }
             else if (Variables.AlwaysOn == false && PtrAlwaysOne != IntPtr.Zero)
             {

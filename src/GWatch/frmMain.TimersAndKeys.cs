@@ -248,7 +248,7 @@ namespace GWatch
             if (Action)
             {
                 SystemIdleTimerReset();
-                Functions.PowerPolicyNotify(3, true);
+                Functions.PowerPolicyNotify(Functions.PPN_UNATTENDEDMODE, true);
             }
         }
         private void tmrCountdown_Tick(object sender, System.EventArgs e)
@@ -416,27 +416,27 @@ namespace GWatch
             }
             if (frmM.CurrentPage.Name == "pOptions" && frmM.CurrentSubpage.Name == "subHWButtons")
             {
-                if (e.KeyCode == (System.Windows.Forms.Keys.A | System.Windows.Forms.Keys.F17))
+                if (e.KeyCode == (System.Windows.Forms.Keys)Microsoft.WindowsCE.Forms.HardwareKeys.ApplicationKey1)
                 {
                     AssignKey("Windows 1");
                 }
-                if (e.KeyCode == (System.Windows.Forms.Keys.B | System.Windows.Forms.Keys.F17))
+                if (e.KeyCode == (System.Windows.Forms.Keys)Microsoft.WindowsCE.Forms.HardwareKeys.ApplicationKey2)
                 {
                     AssignKey("Windows 2");
                 }
-                if (e.KeyCode == (System.Windows.Forms.Keys.C | System.Windows.Forms.Keys.F17))
+                if (e.KeyCode == (System.Windows.Forms.Keys)Microsoft.WindowsCE.Forms.HardwareKeys.ApplicationKey3)
                 {
                     AssignKey("Windows 3");
                 }
-                if (e.KeyCode == (System.Windows.Forms.Keys.D | System.Windows.Forms.Keys.F17))
+                if (e.KeyCode == (System.Windows.Forms.Keys)Microsoft.WindowsCE.Forms.HardwareKeys.ApplicationKey4)
                 {
                     AssignKey("Windows 4");
                 }
-                if (e.KeyCode == (System.Windows.Forms.Keys.E | System.Windows.Forms.Keys.F17))
+                if (e.KeyCode == (System.Windows.Forms.Keys)Microsoft.WindowsCE.Forms.HardwareKeys.ApplicationKey5)
                 {
                     AssignKey("Windows 5");
                 }
-                if (e.KeyCode == (System.Windows.Forms.Keys.F | System.Windows.Forms.Keys.F17))
+                if (e.KeyCode == (System.Windows.Forms.Keys)Microsoft.WindowsCE.Forms.HardwareKeys.ApplicationKey6)
                 {
                     AssignKey("Windows 6");
                 }
@@ -463,7 +463,7 @@ namespace GWatch
             }
             else
             {
-                if (e.KeyCode == (System.Windows.Forms.Keys.A | System.Windows.Forms.Keys.F17))
+                if (e.KeyCode == (System.Windows.Forms.Keys)Microsoft.WindowsCE.Forms.HardwareKeys.ApplicationKey1)
                 {
                     if (Variables.ButtonBacklight == "Windows 1")
                     {
@@ -478,7 +478,7 @@ namespace GWatch
                         ButtonStartStop();
                     }
                 }
-                if (e.KeyCode == (System.Windows.Forms.Keys.B | System.Windows.Forms.Keys.F17))
+                if (e.KeyCode == (System.Windows.Forms.Keys)Microsoft.WindowsCE.Forms.HardwareKeys.ApplicationKey2)
                 {
                     if (Variables.ButtonBacklight == "Windows 2")
                     {
@@ -493,7 +493,7 @@ namespace GWatch
                         ButtonStartStop();
                     }
                 }
-                if (e.KeyCode == (System.Windows.Forms.Keys.C | System.Windows.Forms.Keys.F17))
+                if (e.KeyCode == (System.Windows.Forms.Keys)Microsoft.WindowsCE.Forms.HardwareKeys.ApplicationKey3)
                 {
                     if (Variables.ButtonBacklight == "Windows 3")
                     {
@@ -508,7 +508,7 @@ namespace GWatch
                         ButtonStartStop();
                     }
                 }
-                if (e.KeyCode == (System.Windows.Forms.Keys.D | System.Windows.Forms.Keys.F17))
+                if (e.KeyCode == (System.Windows.Forms.Keys)Microsoft.WindowsCE.Forms.HardwareKeys.ApplicationKey4)
                 {
                     if (Variables.ButtonBacklight == "Windows 4")
                     {
@@ -523,7 +523,7 @@ namespace GWatch
                         ButtonStartStop();
                     }
                 }
-                if (e.KeyCode == (System.Windows.Forms.Keys.E | System.Windows.Forms.Keys.F17))
+                if (e.KeyCode == (System.Windows.Forms.Keys)Microsoft.WindowsCE.Forms.HardwareKeys.ApplicationKey5)
                 {
                     if (Variables.ButtonBacklight == "Windows 5")
                     {
@@ -538,7 +538,7 @@ namespace GWatch
                         ButtonStartStop();
                     }
                 }
-                if (e.KeyCode == (System.Windows.Forms.Keys.F | System.Windows.Forms.Keys.F17))
+                if (e.KeyCode == (System.Windows.Forms.Keys)Microsoft.WindowsCE.Forms.HardwareKeys.ApplicationKey6)
                 {
                     if (Variables.ButtonBacklight == "Windows 6")
                     {
