@@ -90,7 +90,6 @@ namespace ACtrls
 		public static Bitmap DrawFromEmbedded(String Resource, Bitmap Background, Rectangle dstRect)
 		{
 			Bitmap Buffer = ABitmap.Bmp(dstRect.Width, dstRect.Height);
-			string startupPath=System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase);
 			IImagingFactory factory = new ImagingFactory();
 			// The resource is copied into a MemoryStream; GetBuffer can be longer than the data, so
 			// Length is passed separately.
@@ -99,7 +98,7 @@ namespace ACtrls
 			byte[] data = ms.GetBuffer();
 			UInt32 length = (UInt32)ms.Length;
 			IImage img;
-			factory.CreateImageFromBuffer((byte[])data, (UInt32)length, BufferDisposalFlag.BufferDisposalFlagNone, out img);
+			factory.CreateImageFromBuffer(data, length, BufferDisposalFlag.BufferDisposalFlagNone, out img);
 
 			using (Graphics graphics = Graphics.FromImage(Buffer))
 			{
@@ -119,7 +118,6 @@ namespace ACtrls
 		{
 			try
 			{
-				string startupPath=System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase);
                 IImagingFactory factory = new ImagingFactory();
 
 				MemoryStream ms = new MemoryStream();
@@ -127,7 +125,7 @@ namespace ACtrls
 				byte[] data = ms.GetBuffer();
 				UInt32 length = (UInt32)ms.Length;
 				IImage img;
-				factory.CreateImageFromBuffer((byte[])data, (UInt32)length, BufferDisposalFlag.BufferDisposalFlagNone, out img);
+				factory.CreateImageFromBuffer(data, length, BufferDisposalFlag.BufferDisposalFlagNone, out img);
 				return img;
 			}
 			catch

@@ -73,8 +73,7 @@ namespace GWatch
             Variables.IsDisplayOff = false;
             // A null state name with POWER_STATE_ON selects the state by flag, and POWER_FORCE
             // applies it at once.
-            int retVal = SetSystemPowerState(null, POWER_STATE_ON, POWER_FORCE);
-            return retVal;
+            return SetSystemPowerState(null, POWER_STATE_ON, POWER_FORCE);
         }
 
         /// <summary>
@@ -124,7 +123,7 @@ namespace GWatch
         public static string FormatCountdownTime(long s)
         {
             // Whole seconds from here on; every later step works in seconds.
-            s = (long)s / 1000L;
+            s = s / 1000L;
             long hours = 0;
             long minutes = 0;
             if (s >= 3600)
@@ -137,7 +136,7 @@ namespace GWatch
                 minutes = (long)(s / 60.0);
                 s -= minutes * 60;
             }
-            return hours.ToString("D2") + ":" + minutes.ToString("D2") + ":" + s.ToString("D2"); ;
+            return hours.ToString("D2") + ":" + minutes.ToString("D2") + ":" + s.ToString("D2");
         }
         /// <summary>
         /// Formats a speed from distinms & time in ms to speed to mph or kmh
@@ -147,12 +146,12 @@ namespace GWatch
         public static string FormatSpeed(decimal distinms, long timeinms)
         {
             double dist = (double)distinms;
-            double time = (double)(timeinms / 1000.0); //time in seconds
+            double time = timeinms / 1000.0; //time in seconds
             double speed = 0;
             if (Variables.MetricUnits == true)
             {
                 //without the /1000 its in mps => convert to kmps
-                speed = (double)(dist / 1000.0 / (time / 3600.0));
+                speed = dist / 1000.0 / (time / 3600.0);
                 if (speed == 0)
                 {
                     return "";
@@ -163,7 +162,7 @@ namespace GWatch
             {
                 dist = (double)Misc.MetersToMiles((decimal)dist);
                 // Miles over hours; same zero-time behaviour as the metric branch.
-                speed = (double)(dist / (time / 3600.0));
+                speed = dist / (time / 3600.0);
                 if (speed == 0)
                 {
                     return "";
@@ -178,16 +177,16 @@ namespace GWatch
         /// <returns></returns>
         public static double CalcSpeed(decimal distinms, long timeinms)
         {
-            double time = (double)(timeinms / 1000.0); //time in seconds
+            double time = timeinms / 1000.0; //time in seconds
             double dist = (double)distinms;
             if (Variables.MetricUnits == true)
             {
-                return (double)(dist / 1000.0 / (time / 3600.0));
+                return dist / 1000.0 / (time / 3600.0);
             }
             else
             {
                 dist = (double)Misc.MetersToMiles((decimal)dist);
-                return (double)(dist / (time / 3600.0));
+                return dist / (time / 3600.0);
             }
         }
         /// <summary>
@@ -198,16 +197,16 @@ namespace GWatch
         public static double CalcSpeed(decimal distinms, long timeinms, bool metric)
         {
             double dist = (double)distinms;
-            double time = (double)(timeinms / 1000.0); //time in seconds
+            double time = timeinms / 1000.0; //time in seconds
             if (metric == true)
             {
                 //without the /1000 its in mps => convert to kmps
-                return (double)(dist / 1000.0 / (time / 3600.0));
+                return dist / 1000.0 / (time / 3600.0);
             }
             else
             {
                 dist = (double)Misc.MetersToMiles((decimal)dist);
-                return (double)(dist / (time / 3600.0));
+                return dist / (time / 3600.0);
             }
         }
         /// <summary>
@@ -472,7 +471,7 @@ namespace GWatch
         {
             try
             {
-                double myDouble = Convert.ToDouble(theValue);
+                Convert.ToDouble(theValue);
                 return true;
             }
             catch

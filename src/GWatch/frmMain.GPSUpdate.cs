@@ -131,7 +131,6 @@ namespace GWatch
                         else
                         {
                             lblSpeed.Text = Functions.FormatSpeed(0, 1);
-                            LastSpeedPosition = new MyGPSPosition();
                         }
                         LastSpeedPosition = pos.clone();
                         LastSpeedUpdate = tick;
@@ -208,7 +207,6 @@ namespace GWatch
                         {
                             // The first fix only seeds the reference point. No distance is added
                             // and nothing is logged.
-                            LastPosition = new MyGPSPosition();
                             LastPosition = pos.clone();
                             LastPositionUpdate = tick;
                         }

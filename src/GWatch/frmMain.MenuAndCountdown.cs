@@ -332,7 +332,7 @@ namespace GWatch
                         {
                             // Re-applies the current GPS option selection so the dependent
                             // controls match it when the options screen opens.
-                            this.cmbGPSOptions_SelectedIndexChanged((ACmbBox)C);
+                            this.cmbGPSOptions_SelectedIndexChanged(C);
                             break;
                         }
                     }

@@ -221,10 +221,9 @@ namespace GWatch
                 // after scrolling.
                 if ((cm.Visible) && (rClick.IntersectsWith(new Rectangle(cm.Left, cm.Top + AForm.MouseMoveTop, cm.Width, cm.Height))) && (MouseDownCtrl == cm))
                 {
-                    MouseEventArgs e1 = default(MouseEventArgs);
                     // The Y passed to the control is shifted back by the scroll offset so it
                     // matches the control's unscrolled coordinates.
-                    e1 = new MouseEventArgs(e.Button, 1, e.X, e.Y - AForm.MouseMoveTop, 0);
+                    MouseEventArgs e1 = new MouseEventArgs(e.Button, 1, e.X, e.Y - AForm.MouseMoveTop, 0);
                     cm.OnMouseUp(e1, true);
                     // Only the first matching control gets the click.
                     break;
@@ -533,7 +532,7 @@ namespace GWatch
             IntPtr hdcSrc = gxSrc.GetHdc();
             BlendFunction blend = new BlendFunction();
             blend.BlendOp = (byte)PlatformAPIs.AC_SRC_OVER;
-            blend.BlendFlags = (byte)0;
+            blend.BlendFlags = 0;
             blend.SourceConstantAlpha = (byte) nLevel;
             blend.AlphaFormat = (byte)PlatformAPIs.AC_SRC_OVER;
             PlatformAPIs.AlphaBlend(hdcDest, Dest.X, Dest.Y, Dest.Width, Dest.Height, hdcSrc, Src.X, Src.Y, Src.Width, Src.Height, blend);
@@ -834,8 +833,8 @@ namespace GWatch
                 Rectangle BarRect = new Rectangle(Screen.PrimaryScreen.WorkingArea.Width - AScale.Scale(4), thisS.MovableRect.Top, AScale.Scale(4), thisS.MovableRect.Height);
                 Rectangle BarRectPage = BarRect;
                 int movable = thisS.GetNextMovableY() - thisS.MovableRect.Top;
-                BarRectPage.Height = (int)(((double)thisS.MovableRect.Height / (double)movable * (double)BarRect.Height) + 0.5);
-                BarRectPage.Y = (int)(((double)(-AForm.MouseMoveTop) / (double)movable * (double)BarRect.Height) + 0.5) + BarRect.Top;
+                BarRectPage.Height = (int)(((double)thisS.MovableRect.Height / movable * BarRect.Height) + 0.5);
+                BarRectPage.Y = (int)(((double)(-AForm.MouseMoveTop) / movable * BarRect.Height) + 0.5) + BarRect.Top;
                 g.FillRectangle(new SolidBrush(Color.LightGray), BarRect);
                 g.FillRectangle(new SolidBrush(Color.Gray), BarRectPage);
             }

@@ -758,7 +758,7 @@ namespace GWatch
                     {
                         if (control.Name == "cmbGPSOptions")
                         {
-                            cmbGPSOptions_SelectedIndexChanged((ACmbBox) control);
+                            cmbGPSOptions_SelectedIndexChanged(control);
                             break;
                         }
                     }

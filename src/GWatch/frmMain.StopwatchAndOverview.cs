@@ -49,14 +49,14 @@ namespace GWatch
                         {
                             dAlt = Variables.gps.Altitude();
                         }
-                        Writer.WriteData(oItem.ID + 1, "Stop", dSplitDistance, (decimal)(double)Functions.CalcSpeed(
+                        Writer.WriteData(oItem.ID + 1, "Stop", dSplitDistance, (decimal)Functions.CalcSpeed(
                             dSplitDistance, sw.GetSplitTime(sw.SplitTimes.Count)), dAlt, (double)dTotalDistance, 
                             sw.GetTotalTime().ToString());
                         // Two rows are logged per stop: "Stop" carries the last partial split and
                         // the total time, "StopTime" carries the total distance, average speed and
                         // a wall-clock stamp formatted as yyyyMMdd_HHmmss.
                         Writer.WriteData(oItem.ID + 1, "StopTime", dTotalDistance,
-                            (decimal)(double)Functions.CalcSpeed(dTotalDistance, sw.GetTotalTime()),
+                            (decimal)Functions.CalcSpeed(dTotalDistance, sw.GetTotalTime()),
                             dAlt, 0, DateTime.Now.Year.ToString("D4") + DateTime.Now.Month.ToString("D2")
                             + DateTime.Now.Day.ToString("D2") + "_" + DateTime.Now.Hour.ToString("D2") +
                             DateTime.Now.Minute.ToString("D2") + DateTime.Now.Second.ToString("D2"));
@@ -81,7 +81,7 @@ namespace GWatch
                             // Start is logged before sw.Start so the log entry exists before the
                             // watch counts; Writer is non-null here only if an earlier start
                             // already created it.
-                            Writer.WriteData(oItem.ID + 1, "Start", new decimal(0), new decimal(0), new decimal(0), 0, 
+                            Writer.WriteData(oItem.ID + 1, "Start", 0m, 0m, 0m, 0, 
                                 DateTime.Now.Year.ToString("D4") + DateTime.Now.Month.ToString("D2")
                                 + DateTime.Now.Day.ToString("D2") + "_" + DateTime.Now.Hour.ToString("D2") +
                                 DateTime.Now.Minute.ToString("D2") + DateTime.Now.Second.ToString("D2"));
@@ -90,7 +90,7 @@ namespace GWatch
                         else
                         {
                             sw.Resume(DownTick);
-                            Writer.WriteData(oItem.ID + 1, "Resume", new decimal(0), new decimal(0), new decimal(0), 0, 
+                            Writer.WriteData(oItem.ID + 1, "Resume", 0m, 0m, 0m, 0, 
                                 DateTime.Now.Year.ToString("D4") + DateTime.Now.Month.ToString("D2")
                                 + DateTime.Now.Day.ToString("D2") + "_" + DateTime.Now.Hour.ToString("D2") +
                                 DateTime.Now.Minute.ToString("D2") + DateTime.Now.Second.ToString("D2"));
@@ -115,7 +115,7 @@ namespace GWatch
                         {
                             dAlt = Variables.gps.Altitude();
                         }
-                        Writer.WriteData(oItem.ID + 1, "Split", dSplitDistance, (decimal)(double)Functions.CalcSpeed(
+                        Writer.WriteData(oItem.ID + 1, "Split", dSplitDistance, (decimal)Functions.CalcSpeed(
                             dSplitDistance, sw.GetSplitTime(sw.SplitTimes.Count - 1)), dAlt, 
                             sw.GetTotalTime(), StopWatch.HighPerformance.Duration(GetStartTick(), DownTick).ToString());
                     }
@@ -126,7 +126,7 @@ namespace GWatch
                         StopwatchArrayList[oItem.ID] = new StopWatch(this);
                         // As on the stopwatch page, a reset is logged only when a writer exists.
                         if (Writer != null)
-                        Writer.WriteData(oItem.ID + 1, "Reset", new decimal(0), new decimal(0), new decimal(0), 0, 
+                        Writer.WriteData(oItem.ID + 1, "Reset", 0m, 0m, 0m, 0, 
                             DateTime.Now.Year.ToString("D4") + DateTime.Now.Month.ToString("D2")
                             + DateTime.Now.Day.ToString("D2") + "_" + DateTime.Now.Hour.ToString("D2") +
                             DateTime.Now.Minute.ToString("D2") + DateTime.Now.Second.ToString("D2"));
@@ -176,10 +176,10 @@ namespace GWatch
                     {
                         dAlt = Variables.gps.Altitude();
                     }
-                    Writer.WriteData(i, "Stop", dSplitDistance, (decimal)(double)Functions.CalcSpeed(
+                    Writer.WriteData(i, "Stop", dSplitDistance, (decimal)Functions.CalcSpeed(
                         dSplitDistance, sw.GetSplitTime(sw.SplitTimes.Count)), dAlt, (double)dTotalDistance, 
                         sw.GetTotalTime().ToString());
-                    Writer.WriteData(i, "StopTime", dTotalDistance, (decimal)(double)Functions.CalcSpeed(
+                    Writer.WriteData(i, "StopTime", dTotalDistance, (decimal)Functions.CalcSpeed(
                         dTotalDistance, sw.GetTotalTime()), dAlt, 0, DateTime.Now.Year.ToString("D4") + 
                         DateTime.Now.Month.ToString("D2") + DateTime.Now.Day.ToString("D2") + "_" +
                         DateTime.Now.Hour.ToString("D2") + DateTime.Now.Minute.ToString("D2") +
@@ -200,7 +200,7 @@ namespace GWatch
                     if (sw.Started)
                     {
                         sw.Resume(DownTick);
-                        Writer.WriteData(i, "Resume", new decimal(0), new decimal(0), new decimal(0), 
+                        Writer.WriteData(i, "Resume", 0m, 0m, 0m, 
                             0, DateTime.Now.Year.ToString("D4") + DateTime.Now.Month.ToString("D2")
                             + DateTime.Now.Day.ToString("D2") + "_" + DateTime.Now.Hour.ToString("D2") +
                             DateTime.Now.Minute.ToString("D2") + DateTime.Now.Second.ToString("D2"));
@@ -218,7 +218,7 @@ namespace GWatch
                             }
                             Writer = new WriteEngine();
                         }
-                        Writer.WriteData(i, "Start", new decimal(0), new decimal(0), new decimal(0), 0, 
+                        Writer.WriteData(i, "Start", 0m, 0m, 0m, 0, 
                             DateTime.Now.Year.ToString("D4") + DateTime.Now.Month.ToString("D2")
                             + DateTime.Now.Day.ToString("D2") + "_" + DateTime.Now.Hour.ToString("D2") +
                             DateTime.Now.Minute.ToString("D2") + DateTime.Now.Second.ToString("D2"));
@@ -421,7 +421,7 @@ namespace GWatch
                 {
                     dAlt = Variables.gps.Altitude();
                 }
-                Writer.WriteData(StopwatchCurrent + 1, "Split", dSplitDistance, (decimal)(double)Functions.CalcSpeed(
+                Writer.WriteData(StopwatchCurrent + 1, "Split", dSplitDistance, (decimal)Functions.CalcSpeed(
                     dSplitDistance, sW.GetSplitTime(sW.SplitTimes.Count - 1)), dAlt, sW.GetTotalTime(), 
                     StopWatch.HighPerformance.Duration(GetStartTick(), DownTick).ToString());
                 lblSpeed.Text = "";
@@ -455,8 +455,8 @@ namespace GWatch
                     // since a reset can come before any log was opened.
                     if (Writer != null)
                     {
-                        Writer.WriteData(StopwatchCurrent + 1, "Reset", new decimal(0), new decimal(0), 
-                            new decimal(0), 0, DateTime.Now.Year.ToString("D4") + DateTime.Now.Month.ToString("D2")
+                        Writer.WriteData(StopwatchCurrent + 1, "Reset", 0m, 0m, 
+                            0m, 0, DateTime.Now.Year.ToString("D4") + DateTime.Now.Month.ToString("D2")
                             + DateTime.Now.Day.ToString("D2") + "_" + DateTime.Now.Hour.ToString("D2") +
                             DateTime.Now.Minute.ToString("D2") + DateTime.Now.Second.ToString("D2"));
                     }
@@ -490,11 +490,11 @@ namespace GWatch
                 {
                     dAlt = Variables.gps.Altitude();
                 }
-                Writer.WriteData(StopwatchCurrent + 1, "Stop", dSplitDistance, (decimal)(double)Functions.CalcSpeed(
+                Writer.WriteData(StopwatchCurrent + 1, "Stop", dSplitDistance, (decimal)Functions.CalcSpeed(
                     dSplitDistance, sW.GetSplitTime(sW.SplitTimes.Count)), dAlt, (double)dTotalDistance, 
                     sW.GetTotalTime().ToString());
                 Writer.WriteData(StopwatchCurrent + 1, "StopTime", dTotalDistance, 
-                    (decimal)(double)Functions.CalcSpeed(dTotalDistance, sW.GetTotalTime()), dAlt, 0, 
+                    (decimal)Functions.CalcSpeed(dTotalDistance, sW.GetTotalTime()), dAlt, 0, 
                     DateTime.Now.Year.ToString("D4") + DateTime.Now.Month.ToString("D2")
                     + DateTime.Now.Day.ToString("D2") + "_" + DateTime.Now.Hour.ToString("D2") +
                     DateTime.Now.Minute.ToString("D2") + DateTime.Now.Second.ToString("D2"));
@@ -512,8 +512,8 @@ namespace GWatch
                         }
                         Writer = new WriteEngine();
                     }
-                    Writer.WriteData(StopwatchCurrent + 1, "Start", new decimal(0), new decimal(0), 
-                        new decimal(0), 0, DateTime.Now.Year.ToString("D4") + DateTime.Now.Month.ToString("D2")
+                    Writer.WriteData(StopwatchCurrent + 1, "Start", 0m, 0m, 
+                        0m, 0, DateTime.Now.Year.ToString("D4") + DateTime.Now.Month.ToString("D2")
                         + DateTime.Now.Day.ToString("D2") + "_" + DateTime.Now.Hour.ToString("D2") +
                         DateTime.Now.Minute.ToString("D2") + DateTime.Now.Second.ToString("D2"));
                     sW.Start(DownTick);
@@ -531,8 +531,8 @@ namespace GWatch
                     btnSplit.Visible = true;
                     btnResume.Visible = false;
                     btnReset.Visible = false;
-                    Writer.WriteData(StopwatchCurrent + 1, "Resume", new decimal(0), new decimal(0), 
-                        new decimal(0), 0, DateTime.Now.Year.ToString("D4") + DateTime.Now.Month.ToString("D2")
+                    Writer.WriteData(StopwatchCurrent + 1, "Resume", 0m, 0m, 
+                        0m, 0, DateTime.Now.Year.ToString("D4") + DateTime.Now.Month.ToString("D2")
                         + DateTime.Now.Day.ToString("D2") + "_" + DateTime.Now.Hour.ToString("D2") +
                         DateTime.Now.Minute.ToString("D2") + DateTime.Now.Second.ToString("D2"));
                 }

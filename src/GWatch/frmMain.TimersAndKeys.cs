@@ -39,8 +39,7 @@ namespace GWatch
                 FadeOutImage =ABmp.ABitmap.Bmp(PaintRect.Width, PaintRect.Height);
                 using (Graphics GrpOut = Graphics.FromImage(FadeOutImage))
                 {
-                    ACtrls.ASubPage tmpSPage = frmM.CurrentSubpage;
-                    DoOnPaint(GrpOut, PaintRect, tmpSPage);
+                    DoOnPaint(GrpOut, PaintRect, frmM.CurrentSubpage);
                 }
             }
 

@@ -397,8 +397,8 @@ namespace GWatch {
 				// ToScroll is the total list height. For example, a 200 pixel view over a 400
 				// pixel list gives a thumb half the height of the bar.
 				int ToScroll = thisS.GetNextMovableY() - thisS.MovableRect.Top;
-				MoveButton.Height = (int)((double)thisS.MovableRect.Height / (double)ToScroll * (double)MoveBar.Height + 0.5);
-				MoveButton.Y = (int)((double)(-AForm.MouseMoveTop) / (double)ToScroll * (double)MoveBar.Height + 0.5) + MoveBar.Top;
+				MoveButton.Height = (int)((double)thisS.MovableRect.Height / ToScroll * MoveBar.Height + 0.5);
+				MoveButton.Y = (int)((double)(-AForm.MouseMoveTop) / ToScroll * MoveBar.Height + 0.5) + MoveBar.Top;
 				bGraphics.FillRectangle(new SolidBrush(Color.LightGray), MoveBar);
 				bGraphics.FillRectangle(new SolidBrush(Color.Gray), MoveButton);
 
