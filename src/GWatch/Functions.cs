@@ -401,15 +401,15 @@ namespace GWatch
             {
                 int langid = -1;
                 StreamReader sr = new StreamReader(StartupPath + "\\lang\\" + lang + ".txt", Encoding.Default);
-                string el = "";
-                while ((el = sr.ReadLine()) != null)
+                string line = "";
+                while ((line = sr.ReadLine()) != null)
                 {
                     // A line without a key before an '=' is passed over.
-                    if (el.IndexOf('=') > 0)
+                    if (line.IndexOf('=') > 0)
                     {
                         langid = -1;
                         // Splitting on '=' cuts off anything after a second '=' in the value.
-                        string[] item = el.Split('=');
+                        string[] item = line.Split('=');
                         if (item[0] == "Creator")
                         {
                             Variables.LangCreator = item[1].Replace("\\r\\n", "\n").Replace("\\n", "\n");
@@ -417,15 +417,15 @@ namespace GWatch
                         }
                         // The flag is set when a non-digit is found, so numeric keys are taken
                         // only when the flag stays false.
-                        bool digit = false;
+                        bool nonDigit = false;
                         foreach (char c in item[0])
                         {
                             if (!char.IsDigit(c))
                             {
-                                digit = true;
+                                nonDigit = true;
                             }
                         }
-                        if (!digit)
+                        if (!nonDigit)
                         {
                             langid = Convert.ToInt32(item[0]);
                             // Keys contain only digits here, so langid cannot be negative unless

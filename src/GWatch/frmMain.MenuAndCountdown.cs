@@ -25,7 +25,7 @@ namespace GWatch
             ArrayList MenuItems = new ArrayList();
             // Number of 63-pixel menu rows that fit above the 40-pixel button bar. Example: a
             // 320-pixel working area at scale 1 gives (320 - 40) / 63 = 4 rows per sub page.
-            int md = (Screen.PrimaryScreen.WorkingArea.Height - AScale.Scale(40)) / AScale.Scale(63);
+            int rowsPerPage = (Screen.PrimaryScreen.WorkingArea.Height - AScale.Scale(40)) / AScale.Scale(63);
 
             IImage iImgSelect = ASkin.PNGFromFile("menu\\select");
 
@@ -135,14 +135,14 @@ namespace GWatch
             foreach (AMenuItem i in MenuItems)
             {
                 c++;
-                // When c reaches a multiple of md, this item is the last row on the current sub
-                // page and a new sub page is opened, but only if more items follow. Without the
-                // Count check a trailing empty sub page would be created. Example with md = 4 and
-                // seven items: items 1 to 4 go on sub page 0, items 5 to 7 on sub page 1.
-                if (c % md == 0 && MenuItems.Count > c)
+                // When c reaches a multiple of rowsPerPage, this item is the last row on the current
+                // sub page and a new sub page is opened, but only if more items follow. Without the
+                // Count check a trailing empty sub page would be created. Example with rowsPerPage =
+                // 4 and seven items: items 1 to 4 go on sub page 0, items 5 to 7 on sub page 1.
+                if (c % rowsPerPage == 0 && MenuItems.Count > c)
                 {
                     // Top is taken from c before c is reset, so the last item on a page lands at
-                    // row md - 1 and the next page starts again at row 0.
+                    // row rowsPerPage - 1 and the next page starts again at row 0.
                     i.Top = (c - 1) * 63;
                     SubPages[p].Sticky.Add(i);
 

@@ -46,18 +46,18 @@ namespace GWatch
             // until the offset is exactly 0. The clamp to 0 keeps it from overshooting.
             if (AForm.MouseMoveTop > 0)
             {
-                bool st = false;
-                while (!st)
+                bool done = false;
+                while (!done)
                 {
-                    int ti = AForm.MouseMoveTop - AScale.Scale(5);
-                    if (ti < 0)
+                    int newOffset = AForm.MouseMoveTop - AScale.Scale(5);
+                    if (newOffset < 0)
                     {
-                        ti = 0;
+                        newOffset = 0;
                     }
-                    AForm.MouseMoveTop = ti;
+                    AForm.MouseMoveTop = newOffset;
                     if (AForm.MouseMoveTop <= 0)
                     {
-                        st = true;
+                        done = true;
                     }
                     Thread.Sleep(Variables.RefreshRate);
                 }
@@ -69,20 +69,20 @@ namespace GWatch
                 // or, for a list shorter than the visible area, until the offset is back at 0.
                 if (AForm.MouseMoveTop + s.GetNextMovableY() < s.MovableRect.Top + s.MovableRect.Height)
                 {
-                    bool st = false;
-                    while (!st)
+                    bool done = false;
+                    while (!done)
                     {
-                        int ti = AForm.MouseMoveTop + AScale.Scale(5);
-                        if (ti + s.GetNextMovableY() > s.MovableRect.Top + s.MovableRect.Height || ti > 0)
+                        int newOffset = AForm.MouseMoveTop + AScale.Scale(5);
+                        if (newOffset + s.GetNextMovableY() > s.MovableRect.Top + s.MovableRect.Height || newOffset > 0)
                         {
                             // Clamp the last step so the list end lands exactly on the bottom of
                             // MovableRect rather than past it, and a short list's top on 0.
-                            ti = Math.Min(0, s.MovableRect.Top + s.MovableRect.Height - s.GetNextMovableY());
+                            newOffset = Math.Min(0, s.MovableRect.Top + s.MovableRect.Height - s.GetNextMovableY());
                         }
-                        AForm.MouseMoveTop = ti;
+                        AForm.MouseMoveTop = newOffset;
                         if (AForm.MouseMoveTop >= Math.Min(0, s.MovableRect.Top + s.MovableRect.Height - s.GetNextMovableY()))
                         {
-                            st = true;
+                            done = true;
                         }
                         Thread.Sleep(Variables.RefreshRate);
                     }
@@ -135,19 +135,19 @@ namespace GWatch
                         btnCTAddBack_MouseUp(sender, e, false);
                         return;
                     }
-                    int pTo1 = 0;
+                    int targetSubPage = 0;
                     if (p.CurSPage - 1 < 0)
                     {
-                        pTo1 = p.SubPages.Count - 1;
+                        targetSubPage = p.SubPages.Count - 1;
                     }
                     else
                     {
-                        pTo1 = p.CurSPage - 1;
+                        targetSubPage = p.CurSPage - 1;
                     }
                     // The target page is recorded here. DoFadeOut animates the transition, and the
                     // fade code switches to PageAfterFade and SubPageAfterFade.
                     this.PageAfterFade = frmM.CurPage;
-                    this.SubPageAfterFade = pTo1;
+                    this.SubPageAfterFade = targetSubPage;
                     this.DoFadeOut(AFadeDirection.LeftToRight);
                     return;
                 }
@@ -165,18 +165,18 @@ namespace GWatch
                         btnCTAddBack_MouseUp(sender, e, false);
                         return;
                     }
-                    int pTo1 = 0;
+                    int targetSubPage = 0;
                     if (p.CurSPage + 1 > p.SubPages.Count - 1)
                     {
-                        pTo1 = 0;
+                        targetSubPage = 0;
                     }
                     else
                     {
-                        pTo1 = p.CurSPage + 1;
+                        targetSubPage = p.CurSPage + 1;
                     }
                     
                     this.PageAfterFade = frmM.CurPage;
-                    this.SubPageAfterFade = pTo1;
+                    this.SubPageAfterFade = targetSubPage;
                     this.DoFadeOut(AFadeDirection.RightToLeft);
                     return;
                 }
@@ -458,8 +458,8 @@ namespace GWatch
                             {
                                 // Movable[0] is cast to ALaptime. This assumes the sStopWatch list
                                 // holds only lap rows.
-                                ALaptime alt = (ALaptime)sb.Movable[0];
-                                Rectangle rL = new Rectangle(alt.Left, alt.Top + AForm.MouseMoveTop, alt.Width, alt.Height);
+                                ALaptime topLap = (ALaptime)sb.Movable[0];
+                                Rectangle rL = new Rectangle(topLap.Left, topLap.Top + AForm.MouseMoveTop, topLap.Width, topLap.Height);
                                 // The row's rectangle is clipped to MovableRect before
                                 // invalidating, so the header and footer are not redrawn by this
                                 // step.

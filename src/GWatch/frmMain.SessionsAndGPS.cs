@@ -29,14 +29,14 @@ namespace GWatch
                 (string) cmbSessions.Items[cmbSessions.SelectedIndex] != "" &&
                 (System.IO.File.Exists(Functions.StartupPath + "\\sessions\\" + (string) cmbSessions.Items[cmbSessions.SelectedIndex] + ".txt")))
             {
-                System.IO.StreamReader touch = null;
-                System.IO.StreamWriter place = null;
+                System.IO.StreamReader sessionReader = null;
+                System.IO.StreamWriter exportWriter = null;
                 string line = "";
 
                 try
                 {
                     string filename = Functions.StartupPath + "\\sessions\\" + (string) cmbSessions.Items[cmbSessions.SelectedIndex] + ".txt";
-                    touch = new System.IO.StreamReader(filename, System.Text.Encoding.Default);
+                    sessionReader = new System.IO.StreamReader(filename, System.Text.Encoding.Default);
                     if (!System.IO.Directory.Exists(Functions.StartupPath + @"\exports"))
                     {
                         System.IO.Directory.CreateDirectory(Functions.StartupPath + @"\exports");
@@ -44,40 +44,40 @@ namespace GWatch
                     // The export path is the session path with the folder and extension swapped,
                     // so a session name containing "\sessions" or ".txt" would also be altered. An
                     // existing export of the same name is overwritten.
-                    place = new System.IO.StreamWriter(
+                    exportWriter = new System.IO.StreamWriter(
                         filename.Replace(Functions.StartupPath + "\\sessions", Functions.StartupPath + "\\exports").Replace(".txt",
                                                                                                                             ".gpx"), false,
                         System.Text.Encoding.Default);
 
-                    place.WriteLine(@"<?xml version=""1.0"" encoding=""UTF-8""?>");
-                    place.WriteLine(
+                    exportWriter.WriteLine(@"<?xml version=""1.0"" encoding=""UTF-8""?>");
+                    exportWriter.WriteLine(
                         @"<gpx version=""1.1"" creator=""G-Watch"" xmlns:xsi=""http://www.w3.org/2001/XMLSchema-instance"" schemaLocation=""http://www.topografix.com/GPX/1/1/gpx.xsd"" xmlns=""http://www.topografix.com/GPX/1/1"">");
-                    place.WriteLine(@"  <metadata>");
-                    place.WriteLine(@"    <name>" + filename.Replace(Functions.StartupPath + "\\sessions\\", "").Replace(".txt", "") +
+                    exportWriter.WriteLine(@"  <metadata>");
+                    exportWriter.WriteLine(@"    <name>" + filename.Replace(Functions.StartupPath + "\\sessions\\", "").Replace(".txt", "") +
                                     @"</name>");
-                    place.WriteLine(@"    <desc></desc>");
-                    place.WriteLine(@"    <link href=""http://www.syvarel.example"">");
-                    place.WriteLine(@"      <text>G-Watch by syvarel</text>");
-                    place.WriteLine(@"    </link>");
-                    place.WriteLine(@"  </metadata>");
-                    place.WriteLine(@"  <trk>");
-                    place.WriteLine(@"    <name>" + filename.Replace(Functions.StartupPath + "\\sessions\\", "").Replace(".txt", "") +
+                    exportWriter.WriteLine(@"    <desc></desc>");
+                    exportWriter.WriteLine(@"    <link href=""http://www.syvarel.example"">");
+                    exportWriter.WriteLine(@"      <text>G-Watch by syvarel</text>");
+                    exportWriter.WriteLine(@"    </link>");
+                    exportWriter.WriteLine(@"  </metadata>");
+                    exportWriter.WriteLine(@"  <trk>");
+                    exportWriter.WriteLine(@"    <name>" + filename.Replace(Functions.StartupPath + "\\sessions\\", "").Replace(".txt", "") +
                                     @"</name>");
-                    place.WriteLine(@"    <trkseg>");
+                    exportWriter.WriteLine(@"    <trkseg>");
 
                     line = "";
-                    string transfer = "";
-                    System.Globalization.CultureInfo names =
+                    string decrypted = "";
+                    System.Globalization.CultureInfo culture =
                         new System.Globalization.CultureInfo("en-US");
                     System.DateTime timestart = new System.DateTime();
                     System.DateTime timestop = new System.DateTime();
                     int suminterval = 0;
-                    while ((line = touch.ReadLine()) != null)
+                    while ((line = sessionReader.ReadLine()) != null)
                     {
                         if (line.Length > 0)
                         {
-                            transfer = Crypto.decrypt3des(line, Variables.KeySeed);
-                            string[] values = transfer.Split(';');
+                            decrypted = Crypto.decrypt3des(line, Variables.KeySeed);
+                            string[] values = decrypted.Split(';');
                             int index = 0;
                             // A line with eight fields carries a leading stopwatch number, so
                             // every field after it is read at an offset of one; seven fields means
@@ -148,25 +148,25 @@ namespace GWatch
                                     convspeed = convspeed * 0.621371192;
                                     // Formatting with en-US keeps a point as decimal separator
                                     // whatever the device culture is.
-                                    values[4 + index] = convspeed.ToString("G", names);
+                                    values[4 + index] = convspeed.ToString("G", culture);
                                 }
 
-                                if (place != null)
+                                if (exportWriter != null)
                                 {
                                     // Latitude and longitude are written as stored, with a comma
                                     // separator turned into a point as the CSV export reads them.
-                                    place.WriteLine(@"      <trkpt lat=""" + values[1 + index].Replace(",", ".") + @""" lon=""" + values[2 + index].Replace(",", ".") + @""">");
-                                    place.WriteLine(@"        <ele>" + values[3 + index] + @"</ele>");
+                                    exportWriter.WriteLine(@"      <trkpt lat=""" + values[1 + index].Replace(",", ".") + @""" lon=""" + values[2 + index].Replace(",", ".") + @""">");
+                                    exportWriter.WriteLine(@"        <ele>" + values[3 + index] + @"</ele>");
                                     // The time is built field by field with fixed widths to get an
                                     // ISO 8601 stamp with a trailing Z, e.g.
                                     // 2024-03-15T14:25:30.250Z, independent of device culture; the
                                     // value itself is not converted to UTC.
-                                    place.WriteLine((@"        <time>" + ts.Year.ToString("D4") + @"-" + ts.Month.ToString("D2") + @"-" +
+                                    exportWriter.WriteLine((@"        <time>" + ts.Year.ToString("D4") + @"-" + ts.Month.ToString("D2") + @"-" +
                                                      ts.Day.ToString("D2") + @"T" + ts.Hour.ToString("D2") + @":" +
                                                      ts.Minute.ToString("D2") + @":" + ts.Second.ToString("D2") + @"." +
                                                      ts.Millisecond.ToString("D3") + @"Z</time>"));
-                                    place.WriteLine(@"        <speed>" + values[4 + index] + @"</speed>");
-                                    place.WriteLine(@"      </trkpt>");
+                                    exportWriter.WriteLine(@"        <speed>" + values[4 + index] + @"</speed>");
+                                    exportWriter.WriteLine(@"      </trkpt>");
                                 }
                             }
                         }
@@ -175,12 +175,12 @@ namespace GWatch
                     // These closing tags are only reached when every line parsed; after an
                     // exception the file is closed in the catch without them and stays as a
                     // truncated GPX.
-                    place.WriteLine(@"    </trkseg>");
-                    place.WriteLine(@"  </trk>");
-                    place.WriteLine(@"</gpx>");
+                    exportWriter.WriteLine(@"    </trkseg>");
+                    exportWriter.WriteLine(@"  </trk>");
+                    exportWriter.WriteLine(@"</gpx>");
 
-                    touch.Close();
-                    place.Close();
+                    sessionReader.Close();
+                    exportWriter.Close();
                     System.Windows.Forms.MessageBox.Show(
                         Variables.Languages[62] + @":" + "\r\n\r\n" +
                         filename.Replace(Functions.StartupPath + "\\sessions", Functions.StartupPath + "\\exports").Replace(".txt",
@@ -189,22 +189,22 @@ namespace GWatch
                         System.Windows.Forms.MessageBoxIcon.Asterisk,
                         System.Windows.Forms.MessageBoxDefaultButton.Button1);
                 }
-                catch (Exception eRR)
+                catch (Exception ex)
                 {
                     // Either stream may still be null if the exception came while opening, so each
                     // is checked before closing.
-                    if (touch != null)
+                    if (sessionReader != null)
                     {
-                        touch.Close();
+                        sessionReader.Close();
                     }
-                    if (place != null)
+                    if (exportWriter != null)
                     {
-                        place.Close();
+                        exportWriter.Close();
                     }
                     Cursor.Current = Cursors.Default;
                     // The last line read is shown so the failing record can be found in the
                     // session file.
-                    System.Windows.Forms.MessageBox.Show(Variables.Languages[63] + @":" + "\r\n" + eRR.Message + "\r\n\r\nline: " + line,
+                    System.Windows.Forms.MessageBox.Show(Variables.Languages[63] + @":" + "\r\n" + ex.Message + "\r\n\r\nline: " + line,
                                                          "G-Watch");
                 }
             }
@@ -224,33 +224,33 @@ namespace GWatch
                 (System.IO.File.Exists(Functions.StartupPath + "\\sessions\\" + (string) cmbSessions.Items[cmbSessions.SelectedIndex] +
                                        ".txt")))
             {
-                System.IO.StreamReader touch = null;
-                System.IO.StreamWriter place = null;
+                System.IO.StreamReader sessionReader = null;
+                System.IO.StreamWriter exportWriter = null;
                 MyGPSPosition pos1 = null;
                 decimal sumdistance = 0;
 
                 string filename = Functions.StartupPath + "\\sessions\\" + (string) cmbSessions.Items[cmbSessions.SelectedIndex] + ".txt";
-                touch = new System.IO.StreamReader(filename, System.Text.Encoding.Default);
+                sessionReader = new System.IO.StreamReader(filename, System.Text.Encoding.Default);
                 if (!System.IO.Directory.Exists(Functions.StartupPath + @"\exports"))
                 {
                     System.IO.Directory.CreateDirectory(Functions.StartupPath + @"\exports");
                 }
-                place = new System.IO.StreamWriter(
+                exportWriter = new System.IO.StreamWriter(
                     filename.Replace(Functions.StartupPath + "\\sessions", Functions.StartupPath + "\\exports").Replace(".txt", ".csv"),
                     false, System.Text.Encoding.Default);
-                place.WriteLine(@"Stopwatch ID;Action;Longitude;Latitude;Altitude;Speed;Distance;Timestamp;Milliseconds;");
+                exportWriter.WriteLine(@"Stopwatch ID;Action;Longitude;Latitude;Altitude;Speed;Distance;Timestamp;Milliseconds;");
                 string line = "";
-                string transfer = "";
+                string decrypted = "";
                 System.DateTime timestart = new System.DateTime();
                 System.DateTime timestop = new System.DateTime();
                 int suminterval = 0;
-                System.Globalization.CultureInfo names = new System.Globalization.CultureInfo("en-US");
-                while ((line = touch.ReadLine()) != null)
+                System.Globalization.CultureInfo culture = new System.Globalization.CultureInfo("en-US");
+                while ((line = sessionReader.ReadLine()) != null)
                 {
                     if (line.Length > 0)
                     {
-                        transfer = Crypto.decrypt3des(line, Variables.KeySeed);
-                        string[] values = transfer.Split(';');
+                        decrypted = Crypto.decrypt3des(line, Variables.KeySeed);
+                        string[] values = decrypted.Split(';');
                         int index = 0;
                         string insertmillis = "";
                         string sumdistancestring = "";
@@ -280,8 +280,8 @@ namespace GWatch
                                 if (pos1 != null) // distance
                                 {
                                     MyGPSPosition pos2 = new MyGPSPosition();
-                                    pos2.Longitude = Convert.ToDecimal(values[2 + index].Replace(",", "."), names);
-                                    pos2.Latitude = Convert.ToDecimal(values[1 + index].Replace(",", "."), names);
+                                    pos2.Longitude = Convert.ToDecimal(values[2 + index].Replace(",", "."), culture);
+                                    pos2.Latitude = Convert.ToDecimal(values[1 + index].Replace(",", "."), culture);
                                     Units unit = Units.Kilometers;
                                     if (!Variables.MetricUnits)
                                     {
@@ -308,8 +308,8 @@ namespace GWatch
                                 // and the next position starts a new chain without adding
                                 // distance.
                                 pos1 = new MyGPSPosition();
-                                pos1.Longitude = Convert.ToDecimal(values[2 + index].Replace(",", "."), names);
-                                pos1.Latitude = Convert.ToDecimal(values[1 + index].Replace(",", "."), names);
+                                pos1.Longitude = Convert.ToDecimal(values[2 + index].Replace(",", "."), culture);
+                                pos1.Latitude = Convert.ToDecimal(values[1 + index].Replace(",", "."), culture);
                             }
                             catch
                             {
@@ -375,24 +375,24 @@ namespace GWatch
                         {
                             double convspeed = Convert.ToDouble(values[4 + index]);
                             convspeed = convspeed * 0.621371192;
-                            values[4 + index] = convspeed.ToString("G", names);
+                            values[4 + index] = convspeed.ToString("G", culture);
                         }
 
                         // Longitude is written before latitude here, the reverse of their stored
                         // order, to match the header columns.
-                        string send = number + ";" + values[index] + ";" + values[2 + index] + ";" + values[1 + index] + ";" +
+                        string row = number + ";" + values[index] + ";" + values[2 + index] + ";" + values[1 + index] + ";" +
                                       values[3 + index] + ";" + values[4 + index] + ";" +
                                       sumdistancestring + ";" + values[5 + index] + ";" +
                                       insertmillis + ";";
 
-                        if (place != null) // if csv
+                        if (exportWriter != null) // if csv
                         {
-                            place.WriteLine(send);
+                            exportWriter.WriteLine(row);
                         }
                     }
                 }
-                touch.Close();
-                place.Close();
+                sessionReader.Close();
+                exportWriter.Close();
                 System.Windows.Forms.MessageBox.Show(
                     Variables.Languages[62] + @":" + "\r\n\r\n" +
                     filename.Replace(Functions.StartupPath + "\\sessions", Functions.StartupPath + "\\exports").Replace(".txt", ".csv"),

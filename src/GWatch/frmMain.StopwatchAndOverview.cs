@@ -267,9 +267,9 @@ namespace GWatch
         private int FindValidCT()
         {
             int i = 0;
-            foreach (CountDown sw in CountdownArrayList)
+            foreach (CountDown cd in CountdownArrayList)
             {
-                if (!sw.Deleted)
+                if (!cd.Deleted)
                 {
                     return i;
                 }

@@ -68,24 +68,24 @@ namespace GWatch
             }
             long CurrentTick = StopWatch.HighPerformance.GetTick();
             int i = 0;
-            decimal Alti;
-            decimal ST;
-            decimal tDst;
+            decimal dAlt;
+            decimal dSplitDistance;
+            decimal dTotalDistance;
             foreach (StopWatch S in StopwatchArrayList)
             {
                 i += 1;
                 if (S.Running)
                 {
                     S.Stop(CurrentTick);
-                    Alti = 0;
-                    tDst = S.GetTotalDistance();
-                    ST = S.GetSplitDistance(S.SplitDistances.Count);
+                    dAlt = 0;
+                    dTotalDistance = S.GetTotalDistance();
+                    dSplitDistance = S.GetSplitDistance(S.SplitDistances.Count);
                     if (Variables.GPSOn && Variables.gps != null)
                     {
-                        Alti = Variables.gps.Altitude();
+                        dAlt = Variables.gps.Altitude();
                     }
-                    Writer.WriteData(i, "Stop", ST, Convert.ToDecimal(Functions.CalcSpeed(ST, S.GetSplitTime(S.SplitTimes.Count))), Alti, Convert.ToDouble(tDst), S.GetTotalTime().ToString());
-                    Writer.WriteData(i, "StopTime", tDst, Convert.ToDecimal(Functions.CalcSpeed(tDst, S.GetTotalTime())), Alti, 0, System.DateTime.Now.Year.ToString("D4") + System.DateTime.Now.Month.ToString("D2") + System.DateTime.Now.Day.ToString("D2") + "_" + System.DateTime.Now.Hour.ToString("D2") + System.DateTime.Now.Minute.ToString("D2") + System.DateTime.Now.Second.ToString("D2"));
+                    Writer.WriteData(i, "Stop", dSplitDistance, Convert.ToDecimal(Functions.CalcSpeed(dSplitDistance, S.GetSplitTime(S.SplitTimes.Count))), dAlt, Convert.ToDouble(dTotalDistance), S.GetTotalTime().ToString());
+                    Writer.WriteData(i, "StopTime", dTotalDistance, Convert.ToDecimal(Functions.CalcSpeed(dTotalDistance, S.GetTotalTime())), dAlt, 0, System.DateTime.Now.Year.ToString("D4") + System.DateTime.Now.Month.ToString("D2") + System.DateTime.Now.Day.ToString("D2") + "_" + System.DateTime.Now.Hour.ToString("D2") + System.DateTime.Now.Minute.ToString("D2") + System.DateTime.Now.Second.ToString("D2"));
                 }
             }
             if (Writer != null)
@@ -783,13 +783,13 @@ namespace GWatch
             }
             if (C is ACtrls.ACmbBox && C.LangIDs != null && C.LangIDs.Length > 0)
             {
-                int I = ((ACtrls.ACmbBox)C).SelectedIndex;
+                int selectedIndex = ((ACtrls.ACmbBox)C).SelectedIndex;
                 ((ACtrls.ACmbBox)C).Items.Clear();
                 for (int i = 0; i <= C.LangIDs.Length - 1; i++)
                 {
                     ((ACtrls.ACmbBox)C).Items.Add(Variables.Languages[C.LangIDs[i]]);
                 }
-                ((ACtrls.ACmbBox)C).SelectedIndex = I;
+                ((ACtrls.ACmbBox)C).SelectedIndex = selectedIndex;
             }
         }
 

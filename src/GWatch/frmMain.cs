@@ -519,7 +519,7 @@ namespace GWatch
             string LangName = "";
             string Credits = "";
             int idx = 0;
-            int ctr2 = 0;
+            int listedCount = 0;
             foreach (string filename in files)
             {
                 LangName = "";
@@ -559,12 +559,12 @@ namespace GWatch
                         // cmbLanguage.Items, Languages and Translators grow together, one entry
                         // per listed file. Index i in each refers to the same file.
                         cmbLanguage.Items.Add(LangName);
-                        // ctr2 counts only listed files, so idx is an index into the combo items
-                        // and not into files. If the current language is not found, idx stays 0
-                        // and the first listed file is selected.
+                        // listedCount counts only listed files, so idx is an index into the combo
+                        // items and not into files. If the current language is not found, idx stays
+                        // 0 and the first listed file is selected.
                         if (shortName.Replace(".txt", "") == Variables.Language)
-                            idx = ctr2;
-                        ctr2++;
+                            idx = listedCount;
+                        listedCount++;
                         Languages.Add(shortName.Replace(".txt", ""));
                         if (Credits.Length > 0)
                             Translators.Add(Credits);

@@ -53,30 +53,30 @@ namespace GWatch {
 				ThreadScrollOld = true;
 				return;
 			} else if (AForm.MouseMoveTop > 0) {
-				bool f = false;
-				while (!f) {
+				bool done = false;
+				while (!done) {
 					// A positive offset means the list was pulled below its top edge, so it steps
 					// back toward 0.
-					int movI = AForm.MouseMoveTop - AScale.Scale(5);
-					if (movI < 0)
-						movI = 0;
-					AForm.MouseMoveTop = movI;
+					int newOffset = AForm.MouseMoveTop - AScale.Scale(5);
+					if (newOffset < 0)
+						newOffset = 0;
+					AForm.MouseMoveTop = newOffset;
 					if (AForm.MouseMoveTop<=0)
-						f = true;
+						done = true;
 					Thread.Sleep(Variables.RefreshRate);
 				}
 			} else {
 				// Only animates when the end of the list sits above the bottom of the view,
 				// leaving empty space underneath.
 				if (myS.GetNextMovableY()+AForm.MouseMoveTop<myS.MovableRect.Top+myS.MovableRect.Height) {
-					bool f = false;
-					while (!f) {
-						int movI = AForm.MouseMoveTop + AScale.Scale(5);
-						if (movI+myS.GetNextMovableY()>myS.MovableRect.Top+myS.MovableRect.Height)
-							movI = myS.MovableRect.Top + myS.MovableRect.Height - myS.GetNextMovableY();
-						AForm.MouseMoveTop = movI;
+					bool done = false;
+					while (!done) {
+						int newOffset = AForm.MouseMoveTop + AScale.Scale(5);
+						if (newOffset+myS.GetNextMovableY()>myS.MovableRect.Top+myS.MovableRect.Height)
+							newOffset = myS.MovableRect.Top + myS.MovableRect.Height - myS.GetNextMovableY();
+						AForm.MouseMoveTop = newOffset;
 						if (myS.GetNextMovableY()+AForm.MouseMoveTop>=myS.MovableRect.Top+myS.MovableRect.Height)
-							f = true;
+							done = true;
 						Thread.Sleep(Variables.RefreshRate);
 					}
 				}
