@@ -75,7 +75,7 @@ namespace ACtrls {
             ImageInfo ii;
             Image.GetImageInfo(out ii);
             
-            this.Ratio = (double)ii.Height / (double)this.Height;
+            this.Ratio = (double)ii.Height / this.Height;
             
             if(ii.Width > this.Width * Ratio && this.Animated == true) {
                 // The frame count is rounded. For example, a strip 576 wide on a control 48 wide
@@ -94,7 +94,7 @@ namespace ACtrls {
                 ImageInfo ii_p;
                 this.Image_p.GetImageInfo(out ii_p);
                 
-                this.Ratio_p = (double)ii_p.Height / (double)this.Height;
+                this.Ratio_p = (double)ii_p.Height / this.Height;
                 
                 if(ii_p.Width > this.Width * this.Ratio_p && this.Animated == true) {
                     this.Frames_p = (int)(ii_p.Width / (this.Width * this.Ratio_p) + 0.5);
